@@ -1,0 +1,163 @@
+using UnityEngine;
+using EbSystem;
+/// <summary>
+/// Reference holder for the battle screen; it covers the pre-battle setup, the in-battle view and
+/// the pause panel.
+/// </summary>
+public class BattleFrameNGUI : MonoBehaviour {
+    public GameObject CameraObj = null;
+    public Camera CameraCam = null;
+    public UIEventListener HeroIconListener = null;
+    public UIEventListener MapColliderListener = null;
+    public UISprite MapColliderSprite = null;
+    public UIEventListener ScaleBigListener = null;
+    public UIEventListener ScaleSmallListener = null;
+    public GameObject PreBattleObj = null;
+    public UILabel RightCombatLabel = null;
+    public UILabel LeftCombatLabel = null;
+    public GameObject LevelDescCoreObj = null;
+    public UILabel HeroLvLabel = null;
+    public UISprite MoraleArrowSprite = null;
+    public GameObject MoraleDescCoreObj = null;
+    public UIEventListener btnConditionListener = null;
+    public UILabel LabelConditionLabel = null;
+    /// <summary>
+    /// Arrays sized three follow the three star slots or team slots used across this frame.
+    /// </summary>
+    public UISprite[] starConditionSprite = new UISprite[3];
+    public UIEventListener BtnRestrictListener = null;
+    public UISprite BtnRestrictSprite = null;
+    public UIEventListener[] TeamListener = new UIEventListener[3];
+    public GameObject[] JobLimitObj = new GameObject[3];
+    public UISprite[] JobLimitSprite = new UISprite[3];
+    public GameObject[] JobLimitLabelObj = new GameObject[3];
+    public UILabel[] JobLimitLabelLabel = new UILabel[3];
+    public GameObject[] BanLabelObj = new GameObject[3];
+    public UILabel[] BanLabelLabel = new UILabel[3];
+    public NGUIDragIcon ScrollViewScript = null;
+    public GameObject GridObj = null;
+    public GameObject HeroTipObj = null;
+    public UISprite ArrowSprite = null;
+    public UILabel AttackLabLabel = null;
+    public UILabel AttackDescLabel = null;
+    public UILabel TipHeroNameLabel = null;
+    public UISprite TipWeatherSprite = null;
+    public GameObject TipHeroCoreObj = null;
+    public UISlider MoraleBarSlider = null;
+    public UISprite moraleSprSprite = null;
+    public UILabel MoraleNumLabel = null;
+    public UILabel tipLvLabel = null;
+    public UISprite CountrySprite = null;
+    public GameObject TabsObj = null;
+    /// <summary>
+    /// Eight tabs, with each listener paired to the toggle at the same index in tabTypeScript.
+    /// </summary>
+    public UIEventListener[] tabTypeListener = new UIEventListener[8];
+    public UIToggle[] tabTypeScript = new UIToggle[8];
+    public UIEventListener UnBtnListListener = null;
+    public UISprite UnBtnListSprite = null;
+    public UIEventListener BtnListListener = null;
+    public UILabel BtnListNameLabel = null;
+    public GameObject JobSelectLockObj = null;
+    public UISprite JobSelectLockSprite = null;
+    public UIEventListener QuickEnbattleListener = null;
+    public GameObject bgEffectCoreObj = null;
+    public UIEventListener QuickLeavebattleListener = null;
+    public UIEventListener StartBattleListener = null;
+    public UILabel StartBattleLabLabel = null;
+    public UIEventListener StartBackListener = null;
+    public UIEventListener HospitalListener = null;
+    public UILabel HpLabel = null;
+    public UILabel ZFinbLabLabel = null;
+    public UILabel VigorLabLabel = null;
+    public UISprite WeatherAniSprite = null;
+    public UISpriteAnimation WeatherAniScript = null;
+    public UILabel WeatherLabLabel = null;
+    public GameObject TooltipObj = null;
+    public UISprite BgSprite = null;
+    public GameObject TipIconCoreObj = null;
+    public UILabel TipNameLabel = null;
+    public UILabel TipLvLabel = null;
+    public UILabel TipSpyLabel = null;
+    public UILabel TipFakeLabel = null;
+    public UISprite EnemyCountrySprite = null;
+    public UIEventListener LwCollider2dListener = null;
+    public GameObject ConditionPanelObj = null;
+    public UISprite[] DescSpriteSprite = new UISprite[3];
+    public UILabel[] StarDescribeLabel = new UILabel[3];
+    public UISprite[] conditionStarSprite = new UISprite[3];
+    public UIEventListener conditionBGListener = null;
+    public UISprite conditionBGSprite = null;
+    public GameObject InBattleObj = null;
+    public GameObject PlaynameRightCoreObj = null;
+    public UILabel PlayerNameRightLabel = null;
+    public GameObject CoinLabCoreObj = null;
+    public UILabel CoinCountLabel = null;
+    public GameObject BoxLabCoreObj = null;
+    public UILabel BoxCountLabel = null;
+    public UILabel TimeLabLabel = null;
+    public UIEventListener PauseListener = null;
+    public UISprite PauseForbidSprite = null;
+    public UIEventListener SkipBattleListener = null;
+    public GameObject PlaynameCoreObj = null;
+    public UILabel PlayerNameLabel = null;
+    public UIGrid SkillGridGrid = null;
+    public UIToggle AutoBattleScript = null;
+    public UISprite AutoForbidSprite = null;
+    public UILabel AutoLabLabel = null;
+    public UIEventListener BtnSpdListener = null;
+    public GameObject WaveLabCoreObj = null;
+    public UILabel WaveCountLabel = null;
+    public UIGrid starsbgGrid = null;
+    public UIGrid starsGrid = null;
+    public UISprite[] starSprite = new UISprite[3];
+    public GameObject BossHpCoreObj = null;
+    public UISprite BossHpFgSprite = null;
+    public UISlider BossHpFgSlider = null;
+    public UISprite BossHpBgSprite = null;
+    public UISlider BossHpBgSlider = null;
+    public UILabel HpCountLabel = null;
+    public UISprite LeftHpSprite = null;
+    public UISlider LeftHpSlider = null;
+    public GameObject RoundObj = null;
+    public UILabel RoundNumLabel = null;
+    public UIGrid RoundWinMarkGrid = null;
+    /// <summary>
+    /// Five win marks for rounds, with each object paired to the sprite at the same index.
+    /// </summary>
+    public GameObject[] winMarkObj = new GameObject[5];
+    public UISprite[] winMarkSprite = new UISprite[5];
+    public UISprite RightHpSprite = null;
+    public UISlider RightHpSlider = null;
+    public UISprite VsSpriteSprite = null;
+    public GameObject HandSkillBgCoreObj = null;
+    public UILabel skillnameLabel = null;
+    public UILabel charnameLabel = null;
+    public GameObject char_nodeObj = null;
+    public UITexture ActorTexTexture = null;
+    public GameObject BoxCoreObj = null;
+    public GameObject CoinCoreObj = null;
+    public GameObject HintTmpObj = null;
+    public UISprite SkillMaskSprite = null;
+    public GameObject HintCoreObj = null;
+    public GameObject PauseBattleObj = null;
+    public UIEventListener BtnContinueListener = null;
+    public UIEventListener BtnExitListener = null;
+    public UIToggle BtnSoundScript = null;
+    public UILabel SoundLabLabel = null;
+    public UILabel SolierDescLabel = null;
+    public UISprite[] PassSprite = new UISprite[3];
+    public UILabel[] PassDescLabel = new UILabel[3];
+    public UISprite[] StartBigSprite = new UISprite[3];
+    public GameObject LittleWhileObj = null;
+    public UISprite LeftSprite = null;
+    public UISprite RightSprite = null;
+    public UISprite TopSprite = null;
+    public UISprite BottomSprite = null;
+    public GameObject GoldFingerCoreObj = null;
+    public GameObject LWTxtPanelObj = null;
+    public UILabel LWTxtLabel = null;
+    public UILabel NameLabel = null;
+    public GameObject GoldFingerCore2Obj = null;
+    public UIEventListener FullScreenColliderListener = null;
+}

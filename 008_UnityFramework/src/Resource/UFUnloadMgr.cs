@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace UnityFramework.Resource
+{
+    class UFUnloadMgr
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace UnityFramework.Resource
+{
+    internal class UFUnloadTask : UFResourceTask
+    {
+        public UFUnloadTask(UFResourceObject resObj, UFResRootScript script)
+        {
+        }
+    }
+}
