@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-#if UNITY_IOS 
 using System.Runtime.InteropServices;
 using UnityEngine;
 
@@ -47,4 +46,3 @@ public class NetworkUtility
         }
     }
 }
-#endif

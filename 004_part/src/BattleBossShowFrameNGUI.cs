@@ -1,5 +1,4 @@
 using UnityEngine;
-using EbSystem;
 /// <summary>
 /// References for the boss introduction frame; every field starts null until it is assigned.
 /// </summary>

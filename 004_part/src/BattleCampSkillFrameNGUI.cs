@@ -1,5 +1,4 @@
 using UnityEngine;
-using EbSystem;
 /// <summary>
 /// Battle camp skill frame; the normal camp layout has three slots and the player-versus-player
 /// layout has two.

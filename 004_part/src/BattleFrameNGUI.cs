@@ -1,5 +1,4 @@
 using UnityEngine;
-using EbSystem;
 /// <summary>
 /// Reference holder for the battle screen; it covers the pre-battle setup, the in-battle view and
 /// the pause panel.

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Util;
-using EbSystem;
 /// <summary>
 /// Counts seconds since the hint became active; the other fields are only referenced here and are
 /// driven elsewhere.

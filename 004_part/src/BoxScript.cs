@@ -1,7 +1,4 @@
-using EbSystem;
 using UnityEngine;
-using Data;
-using Util;
 /// <summary>
 /// Holds references to the closed and opened box visuals and the item shown once the box is about
 /// to open.

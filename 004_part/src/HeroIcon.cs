@@ -1,7 +1,4 @@
 using UnityEngine;
-using EbSystem;
-using Data;
-using Util;
 /// <summary>
 /// Holds references to the parts of a hero icon; it has no behaviour of its own, so whatever fills
 /// these fields also sets their state.

@@ -1,5 +1,3 @@
-using EbSystem;
-using Util;
 using UnityEngine;
 /// <summary>
 /// References for a hero icon that also shows experience, health, cooldown and state; it has no

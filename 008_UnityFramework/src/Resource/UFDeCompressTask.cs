@@ -44,7 +44,7 @@ namespace UnityFramework.Resource
         internal void StartDecompress(UFDeCompressMgr.DeCompressType dType)
         {
             m_resObj.Status = Status.Decompressing;
-            if (dType == UFDeCompressMgr.DeCompressType.Sync)
+            if (dType == UFDeCompressMgr.DeCompressType.LoadOne)
             {
                 if (string.IsNullOrEmpty(m_resObj.DecompressName))
                 {

@@ -3,16 +3,6 @@ using UnityEngine;
 
 namespace UnityFramework.Resource
 {
-    // 资源存储类型
-    public enum ResourceStreamType
-    {
-        /// <summary>
-        /// RemoteResPath is 0, so a config whose StreamType is never set loads from the server.
-        /// </summary>
-        RemoteResPath = 0,          // 从服务器下载
-        LocalResPath = 1,           // 从本地streamingassets下加载
-    };
-
     // 配置文件
     internal class UFResourceConfig
     {

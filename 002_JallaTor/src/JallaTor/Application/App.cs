@@ -4,7 +4,6 @@ using System.Reflection;
 using UnityEngine;
 using JallaTor.Net;
 using JallaTor.Common;
-using JallaTor.Resource;
 using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using UnityFramework.Resource;
@@ -202,7 +201,7 @@ namespace JallaTor.Application
         void SelfInit()
         {
             UnityFramework.Resource.UFResource.SetDebug(true); 
-            JallaTor.Common.Logger.DEBUG = true;
+            global::JallaTor.Common.Logger.DEBUG = true;
             StreamSock._usingEncrypt = true;
             // Instance stays null until Start, so other objects' Awake calls cannot reach it.
             s_instance = this;

@@ -3,7 +3,6 @@ using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using JallaTor.Data;
 using UnityFramework.Resource;
-using UnityFramework.Configuration;
 using JallaTor.JallaTor.Data;
 using JallaTor.Common;
 using JallaTor.Application;
@@ -31,7 +30,7 @@ namespace JallaTor.Command
         void OnLoaded(string text)
         {
             if(App.ProfileLoadTime) Debug.Log("FetchConfigInfoCmd:OnLoaded" + "  time:" + Time.time) ;
-            JallaTor.Common.Logger.LogMsg("Finish load config.txt") ;
+            global::JallaTor.Common.Logger.LogMsg("Finish load config.txt") ;
             #region 注册systemconfig
             SystemConfigInfoProxy systemConfigInfoProxy = new SystemConfigInfoProxy();
             systemConfigInfoProxy.Data = new SystemConfigInfo(text);

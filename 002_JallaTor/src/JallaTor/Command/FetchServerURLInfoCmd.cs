@@ -68,7 +68,7 @@ namespace JallaTor.Command
 			try {
 				JsonData jd = JsonMapper.ToObject (text);
 				// A response without serverList is handled as a network failure and retried.
-				if (jd ["serverList"] == null) {
+				if (!jd.ContainsKey ("serverList")) {
 					Common.Logger.LogMsg ("load serverList error: " + text);
 					Application.App.Instance.OnOKMsgBoxWithString (TextDef.NetworkError, () => {
                         StartLoad();
@@ -78,7 +78,7 @@ namespace JallaTor.Command
 
 				// The isVerify key only has to be present, whatever its value, and the flag is
 				// never reset here.
-				if (jd ["isVerify"] != null) {
+				if (jd.ContainsKey ("isVerify")) {
                     Application.App.Instance.IsVerifyVersion = true;
 				}
                 UnityEngine.Debug.LogError ("isVerify version:" + Application.App.Instance.IsVerifyVersion);

@@ -5,10 +5,8 @@ using JallaTor.Data;
 using JallaTor.JallaTor.Data;
 using UnityEngine;
 using UnityFramework.Resource;
-using UnityFramework.Configuration;
 using JallaTor.Application;
 using LitJson;
-using UnityFramework.Util;
 using System.Collections.Generic;
 
 namespace JallaTor.Command

@@ -5,7 +5,6 @@ using PureMVC.Patterns;
 
 using UnityFramework.Resource;
 using JallaTor.Application;
-using UnityFramework.MessageCenter;
 
 namespace JallaTor.Command
 {

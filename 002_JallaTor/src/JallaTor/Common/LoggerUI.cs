@@ -55,13 +55,13 @@ namespace JallaTor.Common
                     string txt1 = gmStr.Substring(gmStr.IndexOf(" ") + 1);
                     Logger.LogMsg("gm: " + txt1);
                     
-                    JallaTor.Net.Packet packet = new JallaTor.Net.Packet();
+                    global::JallaTor.Net.Packet packet = new global::JallaTor.Net.Packet();
 
                     packet.PutShort(0);
-                    packet.PutInt(JallaTor.Net.RPCMgr.Get().GetRandCode ());
+                    packet.PutInt(global::JallaTor.Net.RPCMgr.Get().GetRandCode ());
                     packet.PutString(txt1);
                     
-                    JallaTor.Net.RPCMgr.Get().CallServer(packet);
+                    global::JallaTor.Net.RPCMgr.Get().CallServer(packet);
                 }
                 gmStr = "";
             }

@@ -1,4 +1,3 @@
-using PureMVC;
 using JallaTor.Data;
 
 namespace JallaTor.Data

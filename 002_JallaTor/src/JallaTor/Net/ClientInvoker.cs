@@ -1,6 +1,5 @@
 using JallaTor.Common;
 using JallaTor.Application;
-using JallaTor.Encrypt;
 
 namespace JallaTor.Net
 {

@@ -1,17 +1,10 @@
 using UnityEngine;
-using UnityEngine.UI;
 using UnityFramework.Runtime;
 using UnityFramework.Resource;
-using UnityFramework.Config;
-using UnityFramework.Sound;
-using UnityFramework.PointerEventSystem;
-using UnityFramework.Utility;
 
-using JallaTor.Resource;
 using JallaTor.Application;
 
 
-using PointerEventData = UnityFramework.PointerEventSystem.PointerEventData;
 
 namespace JallaTor.UI
 {

@@ -122,7 +122,7 @@ namespace JallaTor.UI
                 var data = JsonMapper.ToObject(text);
                 // A reply that is valid JSON but lacks serverList is reported separately from one
                 // that fails to parse.
-                if (data["serverList"] == null)
+                if (!data.ContainsKey("serverList"))
                 {
                     MsgBox.ActiveOK("load serverList error: " + text, null);
                     return;
