@@ -24,11 +24,17 @@ namespace Player
             app.OnScriptStartUp = () => started = true;
 
             // About 30 frames a second of real time, so game-time timeouts match wall-clock time.
+            // What the screen shows is printed when it changes: the StartUpFrame label and loading bar.
             int frames = 0;
+            string screen = null;
             while (!started && !UnityEngine.Application.QuitRequested && !MsgBox.s_instance.Actived && frames < maxFrames)
             {
                 Engine.Frame();
                 frames++;
+                StartUpFrame frame = StartUpFrame.s_instance;
+                string shown = frame.LabelInfo.text + (frame.LoadingBar.gameObject.activeSelf ? " [" + frame.LoadingBar.value.ToString("0%") + "]" : "");
+                if (shown != screen)
+                    Console.WriteLine("StartUpFrame: " + (screen = shown));
                 Thread.Sleep(33);
             }
 

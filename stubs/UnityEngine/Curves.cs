@@ -10,8 +10,6 @@ namespace UnityEngine
         float m_inTangent;
         float m_outTangent;
 
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             m_time = time;
@@ -46,8 +44,6 @@ namespace UnityEngine
                 Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
             }
         }
-
-        public int length { get { return m_keys.Length; } }
 
         // Outside the keys the curve holds the first or last value.
         public float Evaluate(float time)
