@@ -36,8 +36,6 @@ namespace JallaTor.Command
 
 			url.Append("&pId=")
 				.Append(account.PID);
-			url.Append("&guid=")
-				.Append(SysUtil.CreateGUID());
 
 			m_url = url.ToString();
 			StartLoad();
@@ -46,7 +44,7 @@ namespace JallaTor.Command
 		private void StartLoad ()
 		{
             UnityEngine.Debug.Log("Fetch server url:" + m_url);
-            m_requestId = UFResource.ReqText(m_url, 
+            m_requestId = UFResource.ReqText(m_url + "&guid=" + SysUtil.CreateGUID(), 
 				OnURLsLoaded, 
 				()=>{
 					// Clears the request id so a failed request is not tracked any further.
