@@ -1,0 +1,355 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using UnityEngine;
+using UnityFramework.Resource;
+using UnityFramework.Runtime;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Shared by the resource, runtime and manager tests: a fresh engine, resource framework and runtime pools, and bundles
+// written as stand-in JSON under a temp res/webplayer/.
+static class UFTest
+{
+    public static string Root;
+
+    public static string Dir
+    {
+        get { return Root + "res/webplayer/"; }
+    }
+
+    public static void Reset()
+    {
+        RuntimeHelpers.RunClassConstructor(typeof(UFRuntime).TypeHandle);
+        Engine.Reset();
+        UFResource.DeInit();
+        UFResource.SetDebug(false);
+        foreach (string name in new[] { "s_instanceMgr", "s_materialMgr", "s_gameObjPoolMgr" })
+        {
+            FieldInfo f = typeof(UFRuntime).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
+            f.SetValue(null, Activator.CreateInstance(f.FieldType, true));
+        }
+        Root = Path.Combine(Path.GetTempPath(), "uftest-" + Guid.NewGuid().ToString("N")) + "/";
+        Directory.CreateDirectory(Dir);
+    }
+
+    public static void Cleanup()
+    {
+        UnityEngine.Application.platform = RuntimePlatform.LinuxPlayer;
+        Directory.Delete(Root, true);
+    }
+
+    // Writes a bundle of the assets at res/webplayer/path and returns its file URL.
+    public static string Bundle(string path, params string[] assets)
+    {
+        string file = Dir + path;
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, "{\"assets\":[" + string.Join(",", assets) + "]}");
+        return "file://" + file;
+    }
+
+    public static string Asset(string name, string type, string fields = "{}")
+    {
+        return "{\"name\":\"" + name + "\",\"type\":\"" + type + "\",\"fields\":" + fields + "}";
+    }
+
+    // Makes the request with a callback that records its argument and runs frames until it is called.
+    public static T Load<T>(Func<Action<T>, string> request) where T : class
+    {
+        T result = null;
+        bool done = false;
+        request(x =>
+        {
+            result = x;
+            done = true;
+        });
+        Assert.True(Engine.RunUntil(() => done, 5000), "no callback");
+        return result;
+    }
+
+    public static int FreePort()
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+}
+
+// An HTTP server on 127.0.0.1 answering each request on a pool thread.
+sealed class LocalHttp : IDisposable
+{
+    readonly HttpListener m_listener = new HttpListener();
+    public readonly string Url = "http://127.0.0.1:" + UFTest.FreePort() + "/";
+
+    public LocalHttp(Action<HttpListenerContext> handle)
+    {
+        m_listener.Prefixes.Add(Url);
+        m_listener.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    HttpListenerContext c = m_listener.GetContext();
+                    ThreadPool.QueueUserWorkItem(_ => handle(c));
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }) { IsBackground = true }.Start();
+    }
+
+    public void Dispose()
+    {
+        m_listener.Close();
+    }
+}
+
+public class ResourceTests : IDisposable
+{
+    public ResourceTests()
+    {
+        UFTest.Reset();
+    }
+
+    public void Dispose()
+    {
+        UFTest.Cleanup();
+    }
+
+    [Fact]
+    public void TypedRequests_DeliverTheBundlesAssets()
+    {
+        string[] textures = { UFTest.Asset("Grass", "Texture2D", "{\"width\":64,\"height\":32}"), UFTest.Asset("Sand", "Texture2D") };
+        string main = UFTest.Bundle("texture/a.bundle", textures);
+        string named = UFTest.Bundle("texture/b.bundle", textures);
+        Texture grass = UFTest.Load<Texture>(cb => UFResource.ReqTexture(main, t => cb(t)));
+        Assert.Equal("Grass", grass.name);
+        Assert.Equal(64, grass.width);
+        Assert.Equal("Sand", UFTest.Load<Texture>(cb => UFResource.ReqTexture(named, "Sand", t => cb(t))).name);
+
+        string audio = UFTest.Bundle("audio/hit.bundle", UFTest.Asset("Hit", "AudioClip", "{\"length\":2.5}"));
+        Assert.Equal(2.5f, UFTest.Load<AudioClip>(cb => UFResource.ReqAudio(audio, a => cb(a))).length);
+
+        string hero = UFTest.Bundle("actor/hero.bundle", "{\"name\":\"Hero\",\"type\":\"GameObject\",\"fields\":{\"layer\":3}," +
+            "\"components\":[{\"type\":\"BoxCollider2D\"}],\"children\":[{\"name\":\"Body\"}]}");
+        GameObject go = UFTest.Load<GameObject>(cb => UFResource.ReqGameObject(hero, g => cb(g)));
+        Assert.Equal(3, go.layer);
+        Assert.NotNull(go.GetComponent<BoxCollider2D>());
+        Assert.NotNull(go.transform.Find("Body"));
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void ReqDll_GivesBytesThatLoadAsAnAssembly()
+    {
+        string dll = UFTest.Root + "Hello.dll";
+        CompilerResults built = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { OutputAssembly = dll },
+            "public static class Hello { public static string Hi() { return \"hi\"; } }");
+        Assert.Empty(built.Errors);
+        string url = UFTest.Bundle("dll/Hello.bundle", UFTest.Asset("Hello", "TextAsset", "{\"bytes\":\"" + Convert.ToBase64String(File.ReadAllBytes(dll)) + "\"}"));
+
+        byte[] bytes = UFTest.Load<byte[]>(cb => UFResource.ReqDll(url, b => cb(b), () => { }));
+
+        Assembly asm = Assembly.Load(bytes);
+        Assert.Equal("hi", asm.GetType("Hello").GetMethod("Hi").Invoke(null, null));
+    }
+
+    [Fact]
+    public void ReqAssetBundle_KeepsTheWholeBundleThroughClearing()
+    {
+        string url = UFTest.Bundle("shader/shared.bundle", UFTest.Asset("Custom/Water", "Shader"), UFTest.Asset("Custom/Glass", "Shader"));
+        bool loaded = false;
+        UFResource.ReqAssetBundle(url, () => loaded = true, null);
+        Assert.True(Engine.RunUntil(() => loaded, 300));
+
+        UFResource.ClearUnusedResourceObject();
+        Engine.Frame();
+
+        Assert.NotNull(Shader.Find("Custom/Water"));
+        Assert.NotNull(Shader.Find("Custom/Glass"));
+        Assert.Equal("0", UFResource.ReqAssetBundle(url, () => { }, null));
+    }
+
+    [Fact]
+    public void ReqScene_HoldsTheBundleUntilUnLoadScene()
+    {
+        string url = UFTest.Bundle("scene/town.bundle", UFTest.Asset("Town", "TextAsset"));
+        Assert.Equal(url, UFTest.Load<string>(cb => UFResource.ReqScene(url, s => cb(s))));
+
+        UFResource.ClearUnusedResourceObject();
+        Assert.Equal("0", UFResource.ReqScene(url, s => { }));
+
+        UFResource.UnLoadScene(url);
+        UFResource.ClearUnusedResourceObject();
+        Assert.NotEqual("0", UFResource.ReqScene(url, s => { }));
+    }
+
+    [Fact]
+    public void Requests_ShareOneLoad_CancelDropsOnlyItsCallback_AValidEntryAnswersAtOnce()
+    {
+        string url = UFTest.Bundle("conf/a.bundle", UFTest.Asset("A", "TextAsset"));
+        int first = 0, second = 0;
+        string id1 = UFResource.ReqObject(url, o => first++);
+        string id2 = UFResource.ReqObject(url, o => second++);
+        Assert.NotEqual(id1, id2);
+
+        UFResource.CancelReqResource(id1);
+        Assert.True(Engine.RunUntil(() => second == 1, 300));
+        Engine.RunFrames(3);
+        Assert.Equal(0, first);
+
+        Object got = null;
+        Assert.Equal("0", UFResource.ReqObject(url, o => got = o));
+        Assert.Equal("A", got.name);
+        Assert.Equal(1, second);
+    }
+
+    [Fact]
+    public void FailedLoads_ReachOnFailed_AfterFiveReloadsOrTheTimeout()
+    {
+        int hits = 0;
+        using (LocalHttp http = new LocalHttp(c =>
+        {
+            Interlocked.Increment(ref hits);
+            c.Response.StatusCode = 404;
+            c.Response.Close();
+        }))
+        {
+            bool failed = false;
+            UFResource.DownloadResource(http.Url + "webplayer/missing", b => { }, null, () => failed = true);
+            Assert.True(Engine.RunUntil(() => failed, 5000));
+            Assert.Equal(6, hits);
+        }
+
+        TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        try
+        {
+            bool failed = false, answered = false;
+            string id = UFResource.DownloadResource("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/webplayer/x", b => answered = true, null, () => failed = true);
+            UFResource.AddTimeoutTick(id, 2f);
+            Engine.RunFrames(50);
+            Assert.False(failed);
+            Assert.True(Engine.RunUntil(() => failed, 30));
+            Assert.False(answered);
+        }
+        finally
+        {
+            silent.Stop();
+        }
+    }
+
+    [Fact]
+    public void DownloadResource_ReportsProgressAndBytes()
+    {
+        byte[] body = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray();
+        ManualResetEvent rest = new ManualResetEvent(false);
+        using (LocalHttp http = new LocalHttp(c =>
+        {
+            c.Response.ContentLength64 = body.Length;
+            c.Response.OutputStream.Write(body, 0, 100000);
+            c.Response.OutputStream.Flush();
+            rest.WaitOne(10000);
+            c.Response.OutputStream.Write(body, 100000, 100000);
+            c.Response.Close();
+        }))
+        {
+            List<float> progress = new List<float>();
+            byte[] got = null;
+            UFResource.DownloadResource(http.Url + "webplayer/big.bin", b => got = b, p => progress.Add(p));
+            Assert.True(Engine.RunUntil(() => progress.Any(p => p > 0f && p < 1f), 5000));
+            rest.Set();
+            Assert.True(Engine.RunUntil(() => got != null, 5000));
+            Assert.Equal(body, got);
+        }
+    }
+
+    [Fact]
+    public void ClearUnused_DropsUnreferencedEntries_KeepsReferencedOnes()
+    {
+        string kept = UFTest.Bundle("conf/kept.bundle", UFTest.Asset("Kept", "TextAsset"));
+        string dropped = UFTest.Bundle("conf/dropped.bundle", UFTest.Asset("Dropped", "TextAsset"));
+        Object k = UFTest.Load<Object>(cb => UFResource.ReqObject(kept, o => cb(o)));
+        Object d = UFTest.Load<Object>(cb => UFResource.ReqObject(dropped, o => cb(o)));
+        UFResource.AddResourceObjRef(k);
+        UFResource.AddResourceObjRef(k);
+        UFResource.ReleaseResourceObjRef(k);
+
+        UFResource.ClearUnusedResourceObject();
+
+        Assert.Equal(1, UFResource.GetResourceRefCount(k));
+        Assert.Equal(-1, UFResource.GetResourceRefCount(d));
+        Assert.Equal("0", UFResource.ReqObject(kept, o => { }));
+        Assert.NotEqual("0", UFResource.ReqObject(dropped, o => { }));
+
+        UFResource.ReleaseResourceObjRef(k);
+        UFResource.ReleaseResourceObjRef(k);
+        UFResource.ClearUnusedResourceObject();
+        Assert.Equal(-1, UFResource.GetResourceRefCount(k));
+    }
+
+    [Fact]
+    public void DependencyTables_FromDepedenciesInfo_LoadTheDependencyFirst()
+    {
+        string info = UFTest.Bundle("dependencies/dep.bundle", UFTest.Asset("Info", "DepedenciesInfo",
+            "{\"FolderIdxs\":[1],\"FolderValues\":[\"fx/\"],\"ResIdxs\":[1,2],\"ResValues\":[\"main.bundle\",\"shared.bundle\"]," +
+            "\"Depedencies\":[{\"FolderIdx\":1,\"ResIdx\":1,\"FolderIdxs\":[1],\"ResIdxs\":[2]}]}"));
+        DepedenciesInfo di = (DepedenciesInfo)UFTest.Load<Object>(cb => UFResource.ReqObject(info, o => cb(o)));
+        UFResource.UFDepedencyDataMgr.InitResPathInfo("file://" + UFTest.Dir, "file://" + UFTest.Dir + "upgrade/");
+        UFResource.AddFolderInfos(di.FolderIdxs, di.FolderValues);
+        UFResource.AddResInfos(di.ResIdxs, di.ResValues);
+        UFResource.AddDepedencyDatas(di.Depedencies);
+        string shared = UFTest.Bundle("fx/shared.bundle", UFTest.Asset("SharedTex", "Texture2D"));
+        string main = UFTest.Bundle("fx/main.bundle", UFTest.Asset("Main", "Material"));
+
+        Object s = null;
+        Object m = UFTest.Load<Object>(cb => UFResource.ReqObject(main, o =>
+        {
+            Assert.Equal("0", UFResource.ReqObject(shared, x => s = x));
+            cb(o);
+        }));
+        Assert.Equal("SharedTex", s.name);
+        Assert.Equal(1, UFResource.GetResourceRefCount(s));
+
+        UFResource.AddResourceObjRef(m);
+        UFResource.ClearUnusedResourceObject();
+        Assert.Equal(1, UFResource.GetResourceRefCount(s));
+        UFResource.ReleaseResourceObjRef(m);
+        UFResource.ClearUnusedResourceObject();
+        Assert.Equal(-1, UFResource.GetResourceRefCount(s));
+        Assert.Equal(-1, UFResource.GetResourceRefCount(m));
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void SetVersion_TagsWebPlayerRequests_AndTakesTheLastNumberAsCode()
+    {
+        string query = null;
+        using (LocalHttp http = new LocalHttp(c =>
+        {
+            query = c.Request.Url.Query;
+            c.Response.Close();
+        }))
+        {
+            UnityEngine.Application.platform = RuntimePlatform.OSXWebPlayer;
+            UFResource.SetVersion("1.2.37");
+            Assert.NotNull(UFTest.Load<byte[]>(cb => UFResource.DownloadResource(http.Url + "webplayer/v.txt", b => cb(b))));
+        }
+        Assert.Equal("?version=1.2.37", query);
+        object conf = typeof(UFResource).GetProperty("UFResourceConfig", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null, null);
+        Assert.Equal(37, conf.GetType().GetField("VersionCode").GetValue(conf));
+        Assert.Throws<FormatException>(() => UFResource.SetVersion("1.2.beta"));
+    }
+}
