@@ -80,7 +80,7 @@ public class NetTests
     [Fact]
     public void StreamFraming_GZipThenDesRoundTrips()
     {
-        Type gzip = typeof(Packet).Assembly.GetType("JallaTor.JallaTor.Net.StreamGZip");
+        Type gzip = typeof(Packet).Assembly.GetType("JallaTor.Net.StreamGZip");
         Func<string, byte[], byte[]> call = (m, data) => (byte[])gzip.GetMethod(m, BindingFlags.Public | BindingFlags.Static).Invoke(null, new object[] { data });
         byte[] payload = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("battle data ", 5000)));
 

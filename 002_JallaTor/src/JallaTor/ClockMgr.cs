@@ -112,7 +112,7 @@ namespace JallaTor
             // are derived from it.
             _lastResetLocalTick = _localSysTick = tick;
             _lastResetUtsMs = _localUtcMs = GetUtcMsByDateTime(new DateTime(tick, DateTimeKind.Utc));
-            global::JallaTor.Common.Logger.LogMsg("Reset System Time: " + LocalTime.ToLongDateString());
+            JallaTor.Common.Logger.LogMsg("Reset System Time: " + LocalTime.ToLongDateString());
             _syncMs = SYNC_MS;
             _lastResetTime = UnityEngine.Time.unscaledTime;
         }
@@ -127,7 +127,7 @@ namespace JallaTor
             DateTime date = GetDateTimeByUTC(utcMillis);
             _lastResetLocalTick = _localSysTick = date.Ticks;
             _lastResetUtsMs = _localUtcMs = utcMillis;
-            global::JallaTor.Common.Logger.LogMsg("Reset System Time: " + LocalTime.ToLongDateString());
+            JallaTor.Common.Logger.LogMsg("Reset System Time: " + LocalTime.ToLongDateString());
             _syncMs = SYNC_MS;
             _lastResetTime = UnityEngine.Time.unscaledTime;
         }

@@ -111,9 +111,9 @@ namespace JallaTor {
 				// instantiated.
 				if (node.IsValid)
 				{
-					if (parent || global::JallaTor.Application.App.Instance.UIMgr.RootObj)
+					if (parent || JallaTor.Application.App.Instance.UIMgr.RootObj)
 					{
-                        if (global::JallaTor.Application.App.Instance.OnLoadUIEffectObject != null) global::JallaTor.Application.App.Instance.OnLoadUIEffectObject((GameObject)Res);
+                        if (JallaTor.Application.App.Instance.OnLoadUIEffectObject != null) JallaTor.Application.App.Instance.OnLoadUIEffectObject((GameObject)Res);
                         GameObject go = UFRuntime.Instantiate((GameObject)Res, true);
 						node.Go = go;
 
@@ -248,7 +248,7 @@ namespace JallaTor {
         private static void PlayNode(UIEffectNode node, Transform parent)
         {
             GameObject go = node.Go;
-            go.transform.parent = parent ? parent : global::JallaTor.Application.App.Instance.UIMgr.RootObj.transform;
+            go.transform.parent = parent ? parent : JallaTor.Application.App.Instance.UIMgr.RootObj.transform;
             go.transform.localPosition = node.Position;
             go.transform.localScale = Vector3.one;
             go.SetActive(true);

@@ -7,12 +7,12 @@ namespace JallaTor
     /// </summary>
     public class RecycleDataMgr
     {
-        Dictionary<string, Queue<global::JallaTor.Data.IRecycleData>> m_unUseData = new Dictionary<string, Queue<global::JallaTor.Data.IRecycleData>>();
+        Dictionary<string, Queue<JallaTor.Data.IRecycleData>> m_unUseData = new Dictionary<string, Queue<JallaTor.Data.IRecycleData>>();
         /// <summary>
         /// Both paths call RecycleInit, so a pooled object and a new one reach the caller in the
         /// same state.
         /// </summary>
-        public T AllocData<T>() where T : class,global::JallaTor.Data.IRecycleData, new()
+        public T AllocData<T>() where T : class,JallaTor.Data.IRecycleData, new()
         {
             string name = typeof(T).Name;
             var queue = GetUnUseQueue(name);
@@ -36,7 +36,7 @@ namespace JallaTor
         /// RecycleDeInit runs before the object enters the pool, and nothing stops the same object
         /// from being queued twice.
         /// </summary>
-        public void DeallocData(global::JallaTor.Data.IRecycleData data)
+        public void DeallocData(JallaTor.Data.IRecycleData data)
         {
             string name = data.GetName();
             data.RecycleDeInit();
@@ -47,11 +47,11 @@ namespace JallaTor
         /// <summary>
         /// Creates the queue on first use, so an unknown name never throws.
         /// </summary>
-        private Queue<global::JallaTor.Data.IRecycleData> GetUnUseQueue(string name)
+        private Queue<JallaTor.Data.IRecycleData> GetUnUseQueue(string name)
         {
             if (!m_unUseData.ContainsKey(name))
             {
-                Queue<global::JallaTor.Data.IRecycleData> queue = new Queue<global::JallaTor.Data.IRecycleData>();
+                Queue<JallaTor.Data.IRecycleData> queue = new Queue<JallaTor.Data.IRecycleData>();
                 m_unUseData.Add(name, queue);
                 return queue;
             }

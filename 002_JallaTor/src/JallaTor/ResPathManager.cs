@@ -121,14 +121,14 @@ namespace JallaTor
 
             // Debug flags point both URLs at the editor's res folder and pretend to be the target
             // platform. If both are set, the iOS block runs last and wins.
-            if (global::JallaTor.Application.App.DebugAndroidAssets)
+            if (JallaTor.Application.App.DebugAndroidAssets)
             {
                 ResPackageBasePathWithFileProtocol = "file:///" + UnityEngine.Application.dataPath + "/../../res/";
                 ResPersistentBasePathWithFileProtocol = ResPackageBasePathWithFileProtocol;
                 PlatformFolder = "android/";
             }
 
-            if (global::JallaTor.Application.App.DebugIOSAssets)
+            if (JallaTor.Application.App.DebugIOSAssets)
             {
                 ResPackageBasePathWithFileProtocol = "file:///" + UnityEngine.Application.dataPath + "/../../res/";
                 ResPersistentBasePathWithFileProtocol = ResPackageBasePathWithFileProtocol;
@@ -159,7 +159,7 @@ namespace JallaTor
             {
                 UnityEngine.Debug.LogError("CreateDirectory exception: ResPersistentBasePath --" + ResPersistentBasePath);
                 UnityEngine.Debug.LogError("CreateDirectory exception: PERSISTENT_RES_PLATFORM_URL --" + PERSISTENT_RES_PLATFORM_URL);
-                if (global::JallaTor.Application.App.Instance.OnIOException != null) global::JallaTor.Application.App.Instance.OnIOException(ex);
+                if (JallaTor.Application.App.Instance.OnIOException != null) JallaTor.Application.App.Instance.OnIOException(ex);
             }
         }
 
@@ -258,7 +258,7 @@ namespace JallaTor
                     UnityEngine.Debug.LogError(ex2.ToString());
                 }
 
-                if (global::JallaTor.Application.App.Instance.OnIOException != null) global::JallaTor.Application.App.Instance.OnIOException(ex);
+                if (JallaTor.Application.App.Instance.OnIOException != null) JallaTor.Application.App.Instance.OnIOException(ex);
             }
         }
 

@@ -201,7 +201,7 @@ namespace JallaTor.Application
         void SelfInit()
         {
             UnityFramework.Resource.UFResource.SetDebug(true); 
-            global::JallaTor.Common.Logger.DEBUG = true;
+            JallaTor.Common.Logger.DEBUG = true;
             StreamSock._usingEncrypt = true;
             // Instance stays null until Start, so other objects' Awake calls cannot reach it.
             s_instance = this;

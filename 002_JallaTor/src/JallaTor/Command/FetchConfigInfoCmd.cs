@@ -3,7 +3,6 @@ using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using JallaTor.Data;
 using UnityFramework.Resource;
-using JallaTor.JallaTor.Data;
 using JallaTor.Common;
 using JallaTor.Application;
 
@@ -30,7 +29,7 @@ namespace JallaTor.Command
         void OnLoaded(string text)
         {
             if(App.ProfileLoadTime) Debug.Log("FetchConfigInfoCmd:OnLoaded" + "  time:" + Time.time) ;
-            global::JallaTor.Common.Logger.LogMsg("Finish load config.txt") ;
+            JallaTor.Common.Logger.LogMsg("Finish load config.txt") ;
             #region 注册systemconfig
             SystemConfigInfoProxy systemConfigInfoProxy = new SystemConfigInfoProxy();
             systemConfigInfoProxy.Data = new SystemConfigInfo(text);

@@ -6,7 +6,7 @@ using PureMVC.Patterns;
 using JallaTor.Application;
 using JallaTor.Common;
 using System.Reflection;
-using JallaTor.JallaTor.Data;
+using JallaTor.Data;
 
 namespace JallaTor.Command
 {

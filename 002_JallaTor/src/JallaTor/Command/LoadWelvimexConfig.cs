@@ -2,7 +2,6 @@ using PureMVC.Interfaces;
 using PureMVC.Patterns;
 using System.IO;
 using JallaTor.Data;
-using JallaTor.JallaTor.Data;
 using UnityEngine;
 using UnityFramework.Resource;
 using JallaTor.Application;

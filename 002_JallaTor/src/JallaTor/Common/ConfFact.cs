@@ -3,7 +3,7 @@ using System.Reflection;
 
 using UnityEngine;
 using UnityFramework.Resource;
-using JallaTor.JallaTor.Data;
+using JallaTor.Data;
 
 using JallaTor;
 using JallaTor.Application;

@@ -55,13 +55,13 @@ namespace JallaTor.Common
                     string txt1 = gmStr.Substring(gmStr.IndexOf(" ") + 1);
                     Logger.LogMsg("gm: " + txt1);
                     
-                    global::JallaTor.Net.Packet packet = new global::JallaTor.Net.Packet();
+                    JallaTor.Net.Packet packet = new JallaTor.Net.Packet();
 
                     packet.PutShort(0);
-                    packet.PutInt(global::JallaTor.Net.RPCMgr.Get().GetRandCode ());
+                    packet.PutInt(JallaTor.Net.RPCMgr.Get().GetRandCode ());
                     packet.PutString(txt1);
                     
-                    global::JallaTor.Net.RPCMgr.Get().CallServer(packet);
+                    JallaTor.Net.RPCMgr.Get().CallServer(packet);
                 }
                 gmStr = "";
             }

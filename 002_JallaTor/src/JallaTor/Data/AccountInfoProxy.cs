@@ -40,7 +40,7 @@ namespace JallaTor.Data
             PlayerPrefs.SetString(PLAYER_PREFS_PLATFORM, Account.Platform);
             PlayerPrefs.SetString(PLAYER_PREFS_PID, Account.PID);
 
-            global::JallaTor.Common.Logger.LogMsg("save account, platform=" + Account.Platform + ", pid=" + Account.PID);
+            JallaTor.Common.Logger.LogMsg("save account, platform=" + Account.Platform + ", pid=" + Account.PID);
         }
 
         public void Load()

@@ -3,7 +3,7 @@ using System.Net.Sockets;
 using System.Net;
 using System.Collections.Generic;
 using System;
-using JallaTor.JallaTor.Net;
+using JallaTor.Net;
 using JallaTor.Common;
 
 namespace JallaTor.Net

@@ -225,7 +225,7 @@ namespace JallaTor.UI
             if (onCompleted != null)
             {
                 itweenArgs.Add("oncomplete", "oncomplete");
-                var itweenScript = go.AddComponent<global::JallaTor.Common.itweenCompleteScript>();
+                var itweenScript = go.AddComponent<JallaTor.Common.itweenCompleteScript>();
                 itweenScript.onTweenCompleted = delegate(GameObject g)
                 {
                     onCompleted(go);

@@ -1,8 +1,8 @@
 using UnityEngine;
-using JallaTor.JallaTor.Data;
+using JallaTor.Data;
 
 
-namespace JallaTor.JallaTor.Data
+namespace JallaTor.Data
 {
 	/// <summary>
 	/// DLL加载配置

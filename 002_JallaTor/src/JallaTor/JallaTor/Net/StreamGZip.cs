@@ -4,7 +4,7 @@ using System.Runtime;
 using ICSharpCode.SharpZipLib;
 using ICSharpCode.SharpZipLib.GZip;
 
-namespace JallaTor.JallaTor.Net
+namespace JallaTor.Net
 {
     /// <summary>
     /// 网络数据GZip算法
