@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Battle;
 using UnityEngine;
 using Xunit;
@@ -20,7 +19,7 @@ public class BattleUITests : IDisposable
     public void Dispose()
     {
         Engine.Reset();
-        typeof(AtlasMgr).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        TestHarness.SetField(typeof(AtlasMgr), "s_instance", null);
         UIEmotionLabel.s_code2resDic.Clear();
         UIAnimationBase.AudioFunc = null;
         UICamera.lastWorldPosition = Vector3.zero;
@@ -45,7 +44,7 @@ public class BattleUITests : IDisposable
     {
         var atlas = new GameObject("EmotionAtlas").AddComponent<UIAtlas>();
         atlas.spriteList.AddRange(frames);
-        var dic = (Dictionary<string, UIAtlas>)typeof(AtlasMgr).GetField("m_atlastDic", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AtlasMgr.Instance);
+        var dic = (Dictionary<string, UIAtlas>)TestHarness.FieldValue(AtlasMgr.Instance, "m_atlastDic");
         dic["EmotionAtlas"] = atlas;
         return atlas;
     }

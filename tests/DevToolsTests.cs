@@ -1,115 +1,57 @@
 // DevFrame's buttons and LoggerUI's GM line in the Player's scene, after the startup has run against a test copy
-// of the data, a python http.server serving a temp copy of stubs/UpgradeServer, and stubs/GameServer.
+// of the data, a served temp copy of stubs/UpgradeServer, and stubs/GameServer.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Text;
-using System.Text.RegularExpressions;
-using System.Threading;
 using JallaTor;
 using JallaTor.Application;
-using JallaTor.Common;
 using JallaTor.Data;
 using JallaTor.Net;
 using JallaTor.UI;
 using LitJson;
 using Player;
 using UnityEngine;
-using UnityFramework.Resource;
 using Xunit;
 
 public class DevToolsTests : IDisposable
 {
-    const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
-    static readonly Type s_loggerUI = typeof(App).Assembly.GetType("JallaTor.Common.LoggerUI");
-
-    readonly string m_served = Path.Combine(Path.GetTempPath(), "devtools-" + Guid.NewGuid().ToString("N"));
-    readonly List<Process> m_procs = new List<Process>();
-    string m_work;
-    int m_httpPort;
+    readonly UpgradeServerCopy m_server;
+    readonly string m_work;
+    Process m_gameServer;
 
     public DevToolsTests()
     {
-        ResetStatics();
-        string checkout = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(checkout, "Client.slnx")))
-            checkout = Path.GetDirectoryName(checkout.TrimEnd('/'));
-        Directory.CreateDirectory(m_served);
-        foreach (string f in Directory.GetFiles(Path.Combine(checkout, "stubs/UpgradeServer")))
-            File.Copy(f, Path.Combine(m_served, Path.GetFileName(f)));
-        m_work = StartUpScene.PrepareWorkCopy(Path.Combine(checkout, "res"));
+        TestHarness.ResetStartup();
+        m_server = new UpgradeServerCopy(TestHarness.FreePort());
+        m_work = TestHarness.PrepareWorkCopy();
     }
 
     public void Dispose()
     {
         RPCMgr.Get().CloseServer();
-        foreach (Process p in m_procs)
-            if (!p.HasExited)
-                p.Kill();
-        ResetStatics();
-        Directory.Delete(m_served, true);
+        TestHarness.Kill(m_gameServer);
+        m_server.Dispose();
+        TestHarness.ResetStartup();
         Directory.Delete(m_work, true);
-    }
-
-    static void ResetStatics()
-    {
-        Engine.Reset();
-        UnityEngine.Application.platform = RuntimePlatform.LinuxPlayer;
-        UnityEngine.Application.QuitRequested = false;
-        UFResource.DeInit();
-        Set(typeof(PureMVC.Patterns.Facade), "m_instance", null);
-        foreach (Type t in new[] { typeof(App), typeof(RPCMgr), typeof(UIMgr), typeof(AtlasMgr), typeof(FontMgr) })
-            Set(t, "s_instance", null);
-        foreach (string dic in new[] { "s_helpResPathDic", "s_upgradeResDic" })
-            ((IDictionary)typeof(ResPathManager).GetField(dic, Any).GetValue(null)).Clear();
-        Set(typeof(ResPathManager), "s_bInit", false);
-        Set(typeof(RPCMgr).Assembly.GetType("JallaTor.Net.StreamSock"), "_usingEncrypt", false);
-        App.IsRunning = true;
-        GUI.PendingClicks.Clear();
-        GUI.PendingText = null;
-        JallaTor.Common.Logger.DEBUG = false;
-        Set(s_loggerUI, "gmStr", "");
-        Set(s_loggerUI, "gmStrRecord", "");
-        ((StringBuilder)s_loggerUI.GetField("StrLogUI").GetValue(null)).Length = 0;
-    }
-
-    static void Set(Type t, string name, object value)
-    {
-        t.GetField(name, Any).SetValue(null, value);
-    }
-
-    // Starts a child process and returns the first line it prints.
-    string Start(string file, string args)
-    {
-        Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-        m_procs.Add(p);
-        p.StandardError.BaseStream.CopyToAsync(Stream.Null);
-        string first = p.StandardOutput.ReadLine() ?? "";
-        p.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
-        return first;
     }
 
     void Serve(string file, string text)
     {
-        File.WriteAllText(Path.Combine(m_served, file), text);
+        File.WriteAllText(m_server.FilePath(file), text);
     }
 
     // The startup of the Player's scene against the served copy, run to its end (EngineStart).
     App RunStartUp()
     {
-        string first = Start("python3", "-u -m http.server 0 --bind 127.0.0.1 --directory \"" + m_served + "\"");
-        m_httpPort = int.Parse(Regex.Match(first, @"port (\d+)").Groups[1].Value);
-        string config = Path.Combine(m_work, "res/webplayer/config.txt");
-        File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), @"127\.0\.0\.1:\d+", "127.0.0.1:" + m_httpPort));
+        File.WriteAllText(Path.Combine(m_work, "res/webplayer/config.txt"), TestHarness.ConfigAt(m_server.Port));
         App app = StartUpScene.Build();
         bool started = false;
         app.OnScriptStartUp = () => started = true;
         // Paced like the Player (game time about real time): requests time out after App.RequestTimeout of
         // game time, and mono's first http request alone takes a good part of a second.
-        Assert.True(Engine.RunUntil(() => { Thread.Sleep(30); return started; }, 600));
+        Assert.True(TestHarness.RunInRealTime(() => started, 600));
         return app;
     }
 
@@ -153,7 +95,7 @@ public class DevToolsTests : IDisposable
     {
         RunStartUp();
         DevFrame dev = OpenDevFrame();
-        string url = "http://127.0.0.1:" + m_httpPort;
+        string url = "http://127.0.0.1:" + m_server.Port;
         Assert.Equal("Version : 1.0.0.0\nSandbox : False\nServerURL : " + url + "/serverlist.json?channel=dev\nUpgradeURL : " + url + "/upgrade.json\n", dev.LabelInfo.text);
 
         // On desktop the persistent platform folder is the package folder of the work copy.
@@ -166,7 +108,7 @@ public class DevToolsTests : IDisposable
 
         // Test Server: the list passes; one without serverList, or not JSON, is reported; no server gives the
         // network-error box whose Reconnect leads to the failure box.
-        string list = File.ReadAllText(Path.Combine(m_served, "serverlist.json"));
+        string list = File.ReadAllText(m_server.FilePath("serverlist.json"));
         Assert.Equal("测试通过！", BoxAfter(dev.btnTestServer));
         Assert.Equal(list, dev.LabelInfo.text);
         Serve("serverlist.json", "{\"myList\":[1]}");
@@ -177,7 +119,7 @@ public class DevToolsTests : IDisposable
 
         // Test Update: the upgrade info parses; a reply that does not parse shows the error box, and its text
         // only after Reconnect.
-        string upgrade = File.ReadAllText(Path.Combine(m_served, "upgrade.json"));
+        string upgrade = File.ReadAllText(m_server.FilePath("upgrade.json"));
         Assert.Equal("测试通过！", BoxAfter(dev.btnTestUpdate));
         Assert.Equal(upgrade, dev.LabelInfo.text);
         Serve("upgrade.json", "not json");
@@ -186,8 +128,7 @@ public class DevToolsTests : IDisposable
         AssertNetworkErrorThenFailed();
         Assert.Equal("not json", dev.LabelInfo.text);
 
-        m_procs[0].Kill();
-        m_procs[0].WaitForExit();
+        m_server.Stop();
         Assert.Equal(TextDef.NetworkError, BoxAfter(dev.btnTestServer));
         AssertNetworkErrorThenFailed();
         Assert.Equal(TextDef.NetworkError, BoxAfter(dev.btnTestUpdate));
@@ -200,11 +141,10 @@ public class DevToolsTests : IDisposable
     [Fact]
     public void LoggerUI_GmLine_GoesToTheGameServerOfTheServerList_AndComesBackToOnInvokeCommand()
     {
-        string first = Start("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GameServer.exe") + "\" 0");
-        string port = Regex.Match(first, @"127\.0\.0\.1:(\d+)").Groups[1].Value;
-        JsonData list = JsonMapper.ToObject(File.ReadAllText(Path.Combine(m_served, "serverlist.json")));
+        m_gameServer = TestHarness.StartGameServer(out int port);
+        JsonData list = JsonMapper.ToObject(File.ReadAllText(m_server.FilePath("serverlist.json")));
         for (int i = 0; i < list["serverList"].Count; i++)
-            list["serverList"][i]["port"] = port;
+            list["serverList"][i]["port"] = port.ToString();
         Serve("serverlist.json", list.ToJson());
 
         App app = RunStartUp();
@@ -215,7 +155,7 @@ public class DevToolsTests : IDisposable
         RPCMgr.Get().ConnectServer(servers.LastServer.IP, servers.LastServer.Port);
         Assert.True(Engine.RunUntil(() => RPCMgr.Get().Connected, 300));
 
-        new GameObject("LoggerUI").AddComponent(s_loggerUI);
+        new GameObject("LoggerUI").AddComponent(TestHarness.LoggerUI);
         GUI.PendingText = "/gm add item 7\n";
         Engine.Frame();
         Assert.True(Engine.RunUntil(() => received.Count == 1, 300));
@@ -233,15 +173,15 @@ public class DevToolsTests : IDisposable
         GUI.PendingText = "level 9\n";
         Engine.RunFrames(10);
         Assert.Single(received);
-        Assert.Equal("", s_loggerUI.GetField("gmStr", Any).GetValue(null));
+        Assert.Equal("", TestHarness.FieldValue(TestHarness.LoggerUI, "gmStr"));
 
         // Repeat puts the last command back in the area; Clear Logger empties the log.
         GUI.PendingClicks.Add("Repeat /gm add item 7");
         Engine.Frame();
-        Assert.Equal("/gm add item 7", s_loggerUI.GetField("gmStr", Any).GetValue(null));
+        Assert.Equal("/gm add item 7", TestHarness.FieldValue(TestHarness.LoggerUI, "gmStr"));
         GUI.PendingClicks.Add("Clear Logger");
         Engine.Frame();
-        Assert.Equal(0, ((StringBuilder)s_loggerUI.GetField("StrLogUI").GetValue(null)).Length);
+        Assert.Equal(0, ((StringBuilder)TestHarness.FieldValue(TestHarness.LoggerUI, "StrLogUI")).Length);
         Assert.Null(Engine.LastException);
     }
 }

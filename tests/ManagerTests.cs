@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using JallaTor;
@@ -18,7 +17,6 @@ using Xunit;
 // behaviour is disabled so its startup does not run, and the tests call the managers' Update as App.Update does.
 public class ManagerTests : IDisposable
 {
-    const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
     readonly App m_app;
     readonly string m_dataPath = UnityEngine.Application.dataPath;
 
@@ -27,19 +25,14 @@ public class ManagerTests : IDisposable
         UFTest.Reset();
         UnityEngine.Application.dataPath = Directory.CreateDirectory(UFTest.Root + "Player/Data").FullName;
         ResPathManager.Init(UFTest.Root);
-        ForgetResPaths();
+        TestHarness.ForgetResPaths();
 
-        GameObject go = new GameObject("App");
-        go.SetActive(false);
-        m_app = go.AddComponent<App>();
-        m_app.enabled = false;
-        go.GetComponent<GraphicsResMgr>().shaders = new Shader[0];
-        go.SetActive(true);
-        typeof(App).GetField("s_instance", Static).SetValue(null, m_app);
-        typeof(App).GetField("m_uiMgr", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m_app, go.GetComponent<UIMgr>());
+        m_app = TestHarness.NewApp(false);
+        TestHarness.SetField(typeof(App), "s_instance", m_app);
+        TestHarness.SetField(m_app, "m_uiMgr", m_app.GetComponent<UIMgr>());
 
         AudioMgr.Clear();
-        ((IDictionary)typeof(AudioMgr).GetField("m_seCacheDic", Static).GetValue(null)).Clear();
+        ((IDictionary)TestHarness.FieldValue(typeof(AudioMgr), "m_seCacheDic")).Clear();
         AudioMgr.SetBMGVolume(1f);
         AudioMgr.SetSEVolume(1f);
         FXManager.ClearAll();
@@ -48,17 +41,11 @@ public class ManagerTests : IDisposable
     public void Dispose()
     {
         UnityEngine.Object.DestroyImmediate(m_app.gameObject);
-        typeof(App).GetField("s_instance", Static).SetValue(null, null);
+        TestHarness.SetField(typeof(App), "s_instance", null);
         App.IsRunning = true;
         UnityEngine.Application.dataPath = m_dataPath;
-        ForgetResPaths();
+        TestHarness.ForgetResPaths();
         UFTest.Cleanup();
-    }
-
-    // ResPathManager caches each resolved path for good.
-    static void ForgetResPaths()
-    {
-        ((IDictionary)typeof(ResPathManager).GetField("s_helpResPathDic", Static).GetValue(null)).Clear();
     }
 
     static bool Run(Func<bool> done, int frames = 5000)

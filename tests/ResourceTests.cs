@@ -6,115 +6,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
 using UnityFramework.Resource;
-using UnityFramework.Runtime;
 using Xunit;
 using Object = UnityEngine.Object;
-
-// Shared by the resource, runtime and manager tests: a fresh engine, resource framework and runtime pools, and bundles
-// written as stand-in JSON under a temp res/webplayer/.
-static class UFTest
-{
-    public static string Root;
-
-    public static string Dir
-    {
-        get { return Root + "res/webplayer/"; }
-    }
-
-    public static void Reset()
-    {
-        RuntimeHelpers.RunClassConstructor(typeof(UFRuntime).TypeHandle);
-        Engine.Reset();
-        UFResource.DeInit();
-        UFResource.SetDebug(false);
-        foreach (string name in new[] { "s_instanceMgr", "s_materialMgr", "s_gameObjPoolMgr" })
-        {
-            FieldInfo f = typeof(UFRuntime).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
-            f.SetValue(null, Activator.CreateInstance(f.FieldType, true));
-        }
-        Root = Path.Combine(Path.GetTempPath(), "uftest-" + Guid.NewGuid().ToString("N")) + "/";
-        Directory.CreateDirectory(Dir);
-    }
-
-    public static void Cleanup()
-    {
-        UnityEngine.Application.platform = RuntimePlatform.LinuxPlayer;
-        Directory.Delete(Root, true);
-    }
-
-    // Writes a bundle of the assets at res/webplayer/path and returns its file URL.
-    public static string Bundle(string path, params string[] assets)
-    {
-        string file = Dir + path;
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        File.WriteAllText(file, "{\"assets\":[" + string.Join(",", assets) + "]}");
-        return "file://" + file;
-    }
-
-    public static string Asset(string name, string type, string fields = "{}")
-    {
-        return "{\"name\":\"" + name + "\",\"type\":\"" + type + "\",\"fields\":" + fields + "}";
-    }
-
-    // Makes the request with a callback that records its argument and runs frames until it is called.
-    public static T Load<T>(Func<Action<T>, string> request) where T : class
-    {
-        T result = null;
-        bool done = false;
-        request(x =>
-        {
-            result = x;
-            done = true;
-        });
-        Assert.True(Engine.RunUntil(() => done, 5000), "no callback");
-        return result;
-    }
-
-    public static int FreePort()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
-}
-
-// An HTTP server on 127.0.0.1 answering each request on a pool thread.
-sealed class LocalHttp : IDisposable
-{
-    readonly HttpListener m_listener = new HttpListener();
-    public readonly string Url = "http://127.0.0.1:" + UFTest.FreePort() + "/";
-
-    public LocalHttp(Action<HttpListenerContext> handle)
-    {
-        m_listener.Prefixes.Add(Url);
-        m_listener.Start();
-        new Thread(() =>
-        {
-            try
-            {
-                while (true)
-                {
-                    HttpListenerContext c = m_listener.GetContext();
-                    ThreadPool.QueueUserWorkItem(_ => handle(c));
-                }
-            }
-            catch (Exception)
-            {
-            }
-        }) { IsBackground = true }.Start();
-    }
-
-    public void Dispose()
-    {
-        m_listener.Close();
-    }
-}
 
 public class ResourceTests : IDisposable
 {

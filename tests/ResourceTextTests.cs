@@ -7,19 +7,17 @@ using Xunit;
 
 public class ResourceTextTests : IDisposable
 {
-    readonly string m_dir = Path.Combine(Path.GetTempPath(), "restext-" + Guid.NewGuid().ToString("N"), "webplayer");
+    readonly string m_dir;
 
     public ResourceTextTests()
     {
-        Engine.Reset();
-        // Reset destroyed the root object of an earlier test's UFResource; the next request sets up anew.
-        UFResource.DeInit();
-        Directory.CreateDirectory(m_dir);
+        UFTest.Reset();
+        m_dir = UFTest.Dir;
     }
 
     public void Dispose()
     {
-        Directory.Delete(Path.GetDirectoryName(m_dir), true);
+        UFTest.Cleanup();
     }
 
     [Fact]

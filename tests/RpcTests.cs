@@ -8,16 +8,12 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using JallaTor;
 using JallaTor.Application;
 using JallaTor.Net;
-using JallaTor.UI;
 using UnityEngine;
 using Xunit;
 
@@ -35,13 +31,8 @@ public class RpcTests : IDisposable
 
     public RpcTests()
     {
-        Engine.Reset();
-        SetStatic(typeof(RPCMgr), "s_instance", null);
-        GameObject go = new GameObject("App");
-        go.SetActive(false);
-        m_app = go.AddComponent<App>();
-        go.GetComponent<GraphicsResMgr>().shaders = new Shader[0];
-        go.SetActive(true);
+        TestHarness.ResetStartup();
+        m_app = TestHarness.NewApp(true);
         // The base App's Start runs SelfInit as far as InitPersistentBasePath, which throws for a missing
         // override: App.Instance, its services, StreamSock encryption and App.Update are then live, without
         // the startup flow.
@@ -59,15 +50,8 @@ public class RpcTests : IDisposable
     public void Dispose()
     {
         RPCMgr.Get().CloseServer();
-        if (m_server != null && !m_server.HasExited)
-            m_server.Kill();
-        Engine.Reset();
-        App.IsRunning = true;
-        JallaTor.Common.Logger.DEBUG = false;
-        SetStatic(typeof(RPCMgr), "s_instance", null);
-        SetStatic(typeof(App), "s_instance", null);
-        SetStatic(typeof(UIMgr), "s_instance", null);
-        SetStatic(typeof(RPCMgr).Assembly.GetType("JallaTor.Net.StreamSock"), "_usingEncrypt", false);
+        TestHarness.Kill(m_server);
+        TestHarness.ResetStartup();
     }
 
     [Fact]
@@ -78,7 +62,8 @@ public class RpcTests : IDisposable
         rpc.RegistOnConnectedCallback(script);
         Assert.Same(script, m_registered);
         rpc.CallServer(100, 1);   // not connected yet: dropped without spending a code
-        rpc.ConnectServer("127.0.0.1", StartServer());
+        m_server = TestHarness.StartGameServer(out int port);
+        rpc.ConnectServer("127.0.0.1", port);
         Assert.True(Engine.RunUntil(() => m_connected > 0, 300));
         Assert.Equal(m_mainThread, m_callbackThread);   // raised on the socket's thread, called from App.Update
         Assert.Equal(1, m_connected);
@@ -202,16 +187,13 @@ public class RpcTests : IDisposable
         rpc.RegistOnDisConnectedCallback(script);
         Assert.Same(script, m_registered);
 
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int closedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        rpc.ConnectServer("127.0.0.1", closedPort);
+        rpc.ConnectServer("127.0.0.1", TestHarness.FreePort());
         Assert.True(Engine.RunUntil(() => m_disconnected == 1, 300));
         Assert.Equal(0, m_connected);
         Assert.False(rpc.Connected);
 
-        rpc.ConnectServer("127.0.0.1", StartServer());
+        m_server = TestHarness.StartGameServer(out int port);
+        rpc.ConnectServer("127.0.0.1", port);
         Assert.True(Engine.RunUntil(() => m_connected == 1, 300));
         m_app.OnInvokeCommand = (op, pack) =>
         {
@@ -234,23 +216,9 @@ public class RpcTests : IDisposable
         Assert.Null(Engine.LastException);
     }
 
-    int StartServer()
-    {
-        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GameServer.exe");
-        m_server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" 0") { UseShellExecute = false, RedirectStandardOutput = true });
-        string first = m_server.StandardOutput.ReadLine();
-        m_server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
-        return int.Parse(Regex.Match(first ?? "", @"127\.0\.0\.1:(\d+)").Groups[1].Value);
-    }
-
     static T Unpack<T>(Packet p)
     {
         return (T)PackUtil.Unpack(typeof(T), p);
-    }
-
-    static void SetStatic(Type t, string name, object value)
-    {
-        t.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
     }
 
     // Whole frames on the wire: int32 length (5-byte head included), gzip flag byte, body.

@@ -1,9 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using JallaTor;
 using JallaTor.Common;
 using JallaTor.UI;
@@ -16,29 +14,22 @@ using Xunit;
 // JSON bundles in a temp res folder; NGUIDragIcon/NGUIDragItem, UIGridSort and SpriteNationalManager.
 public class UITests : IDisposable
 {
-    const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
-    readonly string m_dir = Path.Combine(Path.GetTempPath(), "uitests-" + Guid.NewGuid().ToString("N"));
+    readonly string m_dir;
 
     public UITests()
     {
-        Engine.Reset();
+        UFTest.Reset();
+        m_dir = UFTest.Root;
         UnityEngine.Application.platform = RuntimePlatform.LinuxPlayer;
         Localization.language = "Chinese";
         Resources.RootPath = Path.Combine(m_dir, "res/Resources");
-        Set(typeof(AtlasMgr), "s_instance", null);
-        Set(typeof(FontMgr), "s_instance", null);
+        TestHarness.SetField(typeof(AtlasMgr), "s_instance", null);
+        TestHarness.SetField(typeof(FontMgr), "s_instance", null);
     }
 
     public void Dispose()
     {
-        if (Directory.Exists(m_dir))
-            Directory.Delete(m_dir, true);
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        Type type = target as Type ?? target.GetType();
-        type.GetField(field, Any).SetValue(target is Type ? null : target, value);
+        UFTest.Cleanup();
     }
 
     static GameObject Child(GameObject parent, string name)
@@ -60,13 +51,11 @@ public class UITests : IDisposable
     }
 
     // A package folder as ResPathManager finds it on desktop (dataPath/../../res/webplayer/), with fresh
-    // UFResource managers and no path cached by an earlier test.
+    // UFResource managers (UFTest.Reset) and no path cached by an earlier test.
     void InitRes()
     {
         UnityEngine.Application.dataPath = Directory.CreateDirectory(Path.Combine(m_dir, "Player/Data")).FullName;
-        foreach (string dic in new[] { "s_helpResPathDic", "s_upgradeResDic" })
-            ((IDictionary)typeof(ResPathManager).GetField(dic, Any).GetValue(null)).Clear();
-        UFResource.DeInit();
+        TestHarness.ForgetResPaths();
         UFResource.Init("");
         ResPathManager.Init(m_dir);
     }
@@ -426,8 +415,8 @@ public class UITests : IDisposable
         UISprite sprite = new GameObject("Flag").AddComponent<UISprite>();
         sprite.transform.localPosition = new Vector3(1, 2, 0);
         SpriteNationalManager national = sprite.gameObject.AddComponent<SpriteNationalManager>();
-        Set(national, "Version", new[] { "Chinese", " English " });
-        Set(national, "TransInfo", new[] { new Vector4(0, 0, 100, 100), new Vector4(5, 6, 30, 40) });
+        TestHarness.SetField(national, "Version", new[] { "Chinese", " English " });
+        TestHarness.SetField(national, "TransInfo", new[] { new Vector4(0, 0, 100, 100), new Vector4(5, 6, 30, 40) });
         UISprite other = new GameObject("Other").AddComponent<UISprite>();
         other.transform.localPosition = new Vector3(1, 2, 0);
         other.gameObject.AddComponent<SpriteNationalManager>();
