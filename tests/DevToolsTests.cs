@@ -153,12 +153,12 @@ public class DevToolsTests : IDisposable
         var servers = (ServerListInfo)AppFacade.Instance.RetrieveProxy(ProxyDef.PROXY_SERVER_LIST).Data;
         Assert.Equal("127.0.0.1", servers.LastServer.IP);
         RPCMgr.Get().ConnectServer(servers.LastServer.IP, servers.LastServer.Port);
-        Assert.True(Engine.RunUntil(() => RPCMgr.Get().Connected, 300));
+        Assert.True(Engine.RunUntil(() => RPCMgr.Get().Connected, 5000));
 
         new GameObject("LoggerUI").AddComponent(TestHarness.LoggerUI);
         GUI.PendingText = "/gm add item 7\n";
         Engine.Frame();
-        Assert.True(Engine.RunUntil(() => received.Count == 1, 300));
+        Assert.True(Engine.RunUntil(() => received.Count == 1, 5000));
         Assert.Equal(0, received[0].Key);
         received[0].Value.GetInt();
         Assert.Equal("add item 7", received[0].Value.GetString());

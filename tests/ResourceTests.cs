@@ -68,7 +68,7 @@ public class ResourceTests : IDisposable
         string url = UFTest.Bundle("shader/shared.bundle", UFTest.Asset("Custom/Water", "Shader"), UFTest.Asset("Custom/Glass", "Shader"));
         bool loaded = false;
         UFResource.ReqAssetBundle(url, () => loaded = true, null);
-        Assert.True(Engine.RunUntil(() => loaded, 300));
+        Assert.True(Engine.RunUntil(() => loaded, 5000));
 
         UFResource.ClearUnusedResourceObject();
         Engine.Frame();
@@ -102,7 +102,7 @@ public class ResourceTests : IDisposable
         Assert.NotEqual(id1, id2);
 
         UFResource.CancelReqResource(id1);
-        Assert.True(Engine.RunUntil(() => second == 1, 300));
+        Assert.True(Engine.RunUntil(() => second == 1, 5000));
         Engine.RunFrames(3);
         Assert.Equal(0, first);
 

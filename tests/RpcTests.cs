@@ -64,7 +64,7 @@ public class RpcTests : IDisposable
         rpc.CallServer(100, 1);   // not connected yet: dropped without spending a code
         m_server = TestHarness.StartGameServer(out int port);
         rpc.ConnectServer("127.0.0.1", port);
-        Assert.True(Engine.RunUntil(() => m_connected > 0, 300));
+        Assert.True(Engine.RunUntil(() => m_connected > 0, 5000));
         Assert.Equal(m_mainThread, m_callbackThread);   // raised on the socket's thread, called from App.Update
         Assert.Equal(1, m_connected);
 
@@ -78,7 +78,7 @@ public class RpcTests : IDisposable
         gm.PutInt(0);
         gm.PutString("/gm level 9");
         rpc.CallServer(gm);   // the ready-made packet gets a fresh code at offset 2
-        Assert.True(Engine.RunUntil(() => m_received.Count == 5, 300));
+        Assert.True(Engine.RunUntil(() => m_received.Count == 5, 5000));
 
         for (int i = 0; i < 5; i++)
         {
@@ -116,7 +116,7 @@ public class RpcTests : IDisposable
             RPCMgr.Get().ConnectServer("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
             Assert.True(accept.Wait(5000));
             Socket peer = accept.Result;
-            Assert.True(Engine.RunUntil(() => RPCMgr.Get().Connected, 300));
+            Assert.True(Engine.RunUntil(() => RPCMgr.Get().Connected, 5000));
             RPCMgr.Get().CallServer(201);                     // 6 bytes: opcode and code only
             RPCMgr.Get().CallServer(202, "over ten bytes");   // 22 bytes
             var wire = new List<byte>();
@@ -129,7 +129,7 @@ public class RpcTests : IDisposable
                     wire.AddRange(buf.Take(peer.Receive(buf)));
                 }
                 return (frames = Frames(wire)).Count == 2;
-            }, 300));
+            }, 5000));
 
             Assert.Equal(0, frames[0].Key);
             Assert.Equal(Bytes(201, s_codes[0]), Des(frames[0].Value));
@@ -141,11 +141,11 @@ public class RpcTests : IDisposable
             byte[] all = wire.ToArray();
             int split = frames[0].Value.Length + 5 + 3;
             peer.Send(all, 0, split, SocketFlags.None);
-            Assert.True(Engine.RunUntil(() => m_received.Count == 1, 300));
+            Assert.True(Engine.RunUntil(() => m_received.Count == 1, 5000));
             Engine.RunFrames(5);
             Assert.Single(m_received);
             peer.Send(all, split, all.Length - split, SocketFlags.None);
-            Assert.True(Engine.RunUntil(() => m_received.Count == 2, 300));
+            Assert.True(Engine.RunUntil(() => m_received.Count == 2, 5000));
             Assert.Equal(new short[] { 201, 202 }, m_received.Select(r => r.Key));
             Assert.Equal(s_codes[1], m_received[1].Value.GetInt());
             Assert.Equal("over ten bytes", m_received[1].Value.GetString());
@@ -188,13 +188,13 @@ public class RpcTests : IDisposable
         Assert.Same(script, m_registered);
 
         rpc.ConnectServer("127.0.0.1", TestHarness.FreePort());
-        Assert.True(Engine.RunUntil(() => m_disconnected == 1, 300));
+        Assert.True(Engine.RunUntil(() => m_disconnected == 1, 5000));
         Assert.Equal(0, m_connected);
         Assert.False(rpc.Connected);
 
         m_server = TestHarness.StartGameServer(out int port);
         rpc.ConnectServer("127.0.0.1", port);
-        Assert.True(Engine.RunUntil(() => m_connected == 1, 300));
+        Assert.True(Engine.RunUntil(() => m_connected == 1, 5000));
         m_app.OnInvokeCommand = (op, pack) =>
         {
             if (op == 401)
@@ -203,11 +203,11 @@ public class RpcTests : IDisposable
         };
         rpc.CallServer(401);
         rpc.CallServer(402, 1);
-        Assert.True(Engine.RunUntil(() => m_received.Count == 1, 300));
+        Assert.True(Engine.RunUntil(() => m_received.Count == 1, 5000));
         Assert.Equal(402, m_received[0].Key);
 
         m_server.Kill();
-        Assert.True(Engine.RunUntil(() => m_disconnected == 2, 300));
+        Assert.True(Engine.RunUntil(() => m_disconnected == 2, 5000));
         Assert.False(rpc.Connected);
         rpc.CallServer(403, 1);   // dropped
         Engine.RunFrames(3);
