@@ -106,6 +106,28 @@ public class StartupTests : IDisposable
     }
 
     [Fact]
+    public void Reloads_AfterStartup_FetchTheServerListAndLocalizationsAgain()
+    {
+        m_server = new UpgradeServerCopy(TestHarness.FreePort());
+        Start(pkg => Configure(pkg, m_server.Port));
+        Run(() => m_engineStarted, "EngineStart not reached");
+        App app = App.Instance;
+        int serverLists = m_server.Requests("/serverlist.json?"), urlReloads = 0, langReloads = 0;
+        var loaded = new List<byte[]>();
+        app.OnReloadServerURLSucc = () => urlReloads++;
+        app.OnReloadLocalizationFinish = () => langReloads++;
+        app.OnLoadLocalization = loaded.Add;
+
+        app.ReloadServerURL();
+        app.ReloadLocalization();
+        Run(() => urlReloads == 1 && langReloads == 1, "reloads not finished");
+
+        Assert.Equal(serverLists + 1, m_server.Requests("/serverlist.json?"));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(m_work, "res/webplayer/language/Localization.txt")), Assert.Single(loaded));
+        Assert.Equal(new[] { "FetchServerURLInfo", "ReloadLocalization" }, Seen().Skip(s_happy.Length));
+    }
+
+    [Fact]
     public void MissingPackageVersion_FetchVersionInfoFailed_OpensBoxThatQuits()
     {
         Start(pkg =>
