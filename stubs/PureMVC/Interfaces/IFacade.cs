@@ -7,7 +7,6 @@ namespace PureMVC.Interfaces
     {
         void RegisterCommand(string notificationName, Type commandType);
         void RegisterMediator(IMediator mediator);
-        IMediator RemoveMediator(string mediatorName);
         void RegisterProxy(IProxy proxy);
         IProxy RetrieveProxy(string proxyName);
         IProxy RemoveProxy(string proxyName);

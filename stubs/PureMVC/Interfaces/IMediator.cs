@@ -9,6 +9,5 @@ namespace PureMVC.Interfaces
         IList<string> ListNotificationInterests();
         void HandleNotification(INotification notification);
         void OnRegister();
-        void OnRemove();
     }
 }

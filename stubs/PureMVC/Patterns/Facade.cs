@@ -69,21 +69,6 @@ namespace PureMVC.Patterns
             mediator.OnRegister();
         }
 
-        public virtual IMediator RemoveMediator(string mediatorName)
-        {
-            IMediator mediator;
-            lock (m_syncRoot)
-            {
-                if (!m_mediators.TryGetValue(mediatorName, out mediator))
-                    return null;
-                m_mediators.Remove(mediatorName);
-                foreach (List<object> receivers in m_observers.Values)
-                    receivers.Remove(mediator);
-            }
-            mediator.OnRemove();
-            return mediator;
-        }
-
         public virtual void RegisterProxy(IProxy proxy)
         {
             lock (m_syncRoot)

@@ -32,9 +32,5 @@ namespace PureMVC.Patterns
         public virtual void OnRegister()
         {
         }
-
-        public virtual void OnRemove()
-        {
-        }
     }
 }
