@@ -1,4 +1,4 @@
-// The startup scene that Unity would load: the App object and the UIRoot with its frames, plus the data folder.
+// The startup scene that Unity would load: the App object, the UIRoots with their frames and the log window, plus the data folder.
 using System;
 using System.IO;
 using JallaTor;
@@ -56,7 +56,11 @@ namespace Player
             frame.LoadingBar = Child(frame.gameObject, "LoadingBar").AddComponent<UISlider>();
             frame.BtnDev = Button(frame.gameObject, "BtnDev");
 
-            GameObject boxObj = Child(root, "MsgBox");
+            // MsgBox has a UIRoot of its own, so boxes still open once StartUpFrame.Hide has switched the start screen's root off.
+            GameObject boxRoot = new GameObject("MsgBoxRoot");
+            boxRoot.SetActive(false);
+            boxRoot.AddComponent<UIRoot>();
+            GameObject boxObj = Child(boxRoot, "MsgBox");
             boxObj.AddComponent<UIPanel>();
             MsgBox box = boxObj.AddComponent<MsgBox>();
             GameObject boxFrame = Child(boxObj, "Frame");
@@ -75,7 +79,11 @@ namespace Player
             dev.gameObject.SetActive(false);
             frame.DevFrame = dev.gameObject;
 
+            // The log window with its /gm line (LoggerUI is internal to the game assembly).
+            new GameObject("LoggerUI").AddComponent(typeof(App).Assembly.GetType("JallaTor.Common.LoggerUI"));
+
             root.SetActive(true);
+            boxRoot.SetActive(true);
             appObj.SetActive(true);
             return app;
         }

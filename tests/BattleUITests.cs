@@ -13,12 +13,13 @@ public class BattleUITests : IDisposable
 
     public BattleUITests()
     {
-        Engine.Reset();
+        UFTest.Reset();
     }
 
     public void Dispose()
     {
         Engine.Reset();
+        UFTest.Cleanup();
         TestHarness.SetField(typeof(AtlasMgr), "s_instance", null);
         UIEmotionLabel.s_code2resDic.Clear();
         UIAnimationBase.AudioFunc = null;
@@ -39,14 +40,16 @@ public class BattleUITests : IDisposable
         return go;
     }
 
-    // AtlasMgr knows EmotionAtlas (as its atlas root would list it) holding the given frames.
-    static UIAtlas EmotionAtlas(params UISpriteData[] frames)
+    // AtlasMgr initialised from an atlas root that lists EmotionAtlas holding the given frame (a UISpriteData).
+    static UIAtlas EmotionAtlas(string frame)
     {
-        var atlas = new GameObject("EmotionAtlas").AddComponent<UIAtlas>();
-        atlas.spriteList.AddRange(frames);
-        var dic = (Dictionary<string, UIAtlas>)TestHarness.FieldValue(AtlasMgr.Instance, "m_atlastDic");
-        dic["EmotionAtlas"] = atlas;
-        return atlas;
+        UFTest.InitRes();
+        UFTest.Bundle("ngui/AtlasRoot.bundle", UFTest.Asset("Root", "AtlasRoot", "{\"AtlasList\":[\"@EmotionAtlas\"]}"),
+            "{\"name\":\"EmotionAtlas\",\"type\":\"GameObject\",\"components\":[{\"type\":\"UIAtlas\",\"fields\":{\"spriteList\":[" + frame + "]}}]}");
+        bool ready = false;
+        AtlasMgr.Instance.Init(() => ready = true);
+        Assert.True(Engine.RunUntil(() => ready, 1000));
+        return AtlasMgr.Instance.GetAtlas("EmotionAtlas");
     }
 
     static UIEmotionLabel EmotionLabel(string text)
@@ -63,7 +66,7 @@ public class BattleUITests : IDisposable
     [Fact]
     public void EmotionLabel_MarkerBecomesBlankAndAtlasSprite()
     {
-        var atlas = EmotionAtlas(new UISpriteData { name = "smile01", width = 32, height = 16 });
+        var atlas = EmotionAtlas("{\"name\":\"smile01\",\"width\":32,\"height\":16}");
         UIEmotionLabel.s_code2resDic["1"] = "smile";
         var label = EmotionLabel("ab#1#cd");
 
@@ -97,7 +100,7 @@ public class BattleUITests : IDisposable
     [Fact]
     public void EmotionLabel_UnknownCodesLoneHashMissingFrameAndTallSprite()
     {
-        EmotionAtlas(new UISpriteData { name = "big01", width = 32, height = 40 });
+        EmotionAtlas("{\"name\":\"big01\",\"width\":32,\"height\":40}");
         UIEmotionLabel.s_code2resDic["1"] = "smile";
         UIEmotionLabel.s_code2resDic["2"] = "big";
 
@@ -111,6 +114,13 @@ public class BattleUITests : IDisposable
         // A 40 tall sprite on 16 high lines pushes its line down two breaks and sits on it.
         var tall = EmotionLabel("ab#2#cd");
         tall.ShowEmotionLabel();
+        Assert.Equal("\n\nab       cd", tall.text);
+        Near(new Vector3(32, -48, 0), tall.transform.GetChild(0).localPosition);
+
+        // Shown again, the same text is laid out the same way.
+        tall.text = "ab#2#cd";
+        tall.ShowEmotionLabel();
+        Engine.Frame();
         Assert.Equal("\n\nab       cd", tall.text);
         Near(new Vector3(32, -48, 0), tall.transform.GetChild(0).localPosition);
         Assert.Null(Engine.LastException);
@@ -382,7 +392,8 @@ public class BattleUITests : IDisposable
             Assert.Equal(1f, mesh.color.a, 4);
             Engine.RunFrames(3, 0.5f);
             Assert.Equal(0.5f, mesh.color.a, 4);
-            Engine.RunFrames(2, 0.5f);
+            // It rests at To.
+            Engine.RunFrames(4, 0.5f);
             Assert.Equal(0f, mesh.color.a, 4);
             Assert.Equal(1f, mesh.color.r);
             go.SetActive(false);

@@ -155,7 +155,6 @@ public class DevToolsTests : IDisposable
         RPCMgr.Get().ConnectServer(servers.LastServer.IP, servers.LastServer.Port);
         Assert.True(Engine.RunUntil(() => RPCMgr.Get().Connected, 5000));
 
-        new GameObject("LoggerUI").AddComponent(TestHarness.LoggerUI);
         GUI.PendingText = "/gm add item 7\n";
         Engine.Frame();
         Assert.True(Engine.RunUntil(() => received.Count == 1, 5000));

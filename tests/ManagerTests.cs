@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -9,12 +8,13 @@ using System.Threading;
 using JallaTor;
 using JallaTor.Application;
 using JallaTor.UI;
+using Player;
 using UnityEngine;
 using UnityFramework.Resource;
 using Xunit;
 
-// AudioMgr, FXManager, HttpUtil, GraphicsResMgr and UIMgr on an App object as the startup scene holds it; the App
-// behaviour is disabled so its startup does not run, and the tests call the managers' Update as App.Update does.
+// FXManager, GraphicsResMgr and UIMgr on an App object as the startup scene holds it; the App behaviour is
+// disabled so its startup does not run, and the tests call FXManager.Update as App.Update does.
 public class ManagerTests : IDisposable
 {
     readonly App m_app;
@@ -31,10 +31,6 @@ public class ManagerTests : IDisposable
         TestHarness.SetField(typeof(App), "s_instance", m_app);
         TestHarness.SetField(m_app, "m_uiMgr", m_app.GetComponent<UIMgr>());
 
-        AudioMgr.Clear();
-        ((IDictionary)TestHarness.FieldValue(typeof(AudioMgr), "m_seCacheDic")).Clear();
-        AudioMgr.SetBMGVolume(1f);
-        AudioMgr.SetSEVolume(1f);
         FXManager.ClearAll();
     }
 
@@ -53,96 +49,14 @@ public class ManagerTests : IDisposable
         return Engine.RunUntil(() =>
         {
             FXManager.Update();
-            HttpUtil.Update();
             return done();
         }, frames);
-    }
-
-    static void Clip(string name, float length)
-    {
-        UFTest.Bundle("audio/" + name + ".bundle", UFTest.Asset(name, "AudioClip", "{\"length\":" + length + "}"));
     }
 
     GameObject LoadRoot()
     {
         string url = UFTest.Bundle("ngui/UIRoot.bundle", "{\"name\":\"UIRoot\",\"type\":\"GameObject\",\"children\":[{\"name\":\"Camera\"}]}");
         return m_app.UIMgr.OnRootLoaded(UFTest.Load<GameObject>(cb => UFResource.ReqGameObject(url, g => cb(g))));
-    }
-
-    [Fact]
-    public void AudioMgr_Bgm_FadesIn_SwitchesAfterAFadeOut_StopsAndDisables()
-    {
-        Clip("bgm1", 100f);
-        Clip("bgm2", 100f);
-        AudioMgr.Start();
-        AudioSource bgm = GameObject.Find("Audio").GetComponents<AudioSource>()[0];
-
-        AudioMgr.PlayBGM("bgm1");
-        Assert.True(Engine.RunUntil(() => bgm.isPlaying, 5000));
-        Assert.Equal("bgm1", bgm.clip.name);
-        Assert.True(bgm.volume < 0.5f);
-        Engine.RunFrames(100);
-        Assert.Equal(1f, bgm.volume);
-
-        AudioMgr.SetBMGVolume(0.4f);
-        AudioMgr.PlayBGM("bgm2");
-        Assert.True(Engine.RunUntil(() => bgm.volume < 0.4f, 5000));
-        float fadeOut = Time.time;
-        Assert.True(Engine.RunUntil(() => bgm.clip.name == "bgm2", 100));
-        Assert.True(Time.time - fadeOut >= 0.9f);
-        Engine.RunFrames(100);
-        Assert.Equal(0.4f, bgm.volume);
-
-        AudioMgr.DisableBGM(true);
-        Assert.False(bgm.isPlaying);
-        AudioMgr.DisableBGM(false);
-        Assert.True(bgm.isPlaying);
-        Engine.RunFrames(100);
-        Assert.Equal(0.4f, bgm.volume, 3);
-
-        AudioMgr.StopBGM();
-        AudioMgr.Update();
-        Assert.False(bgm.isPlaying);
-        Assert.Null(bgm.clip);
-        Assert.Null(Engine.LastException);
-    }
-
-    [Fact]
-    public void AudioMgr_Se_CallsBackAfterTheClip_SoleSeRestarts_VolumesDisableAndClear()
-    {
-        Clip("hit", 0.5f);
-        Clip("voice", 2f);
-        AudioMgr.Start();
-        AudioSource se = AudioMgr.GetSEAudioSource(), sole = AudioMgr.GetSoleSEAudioSource();
-
-        bool done = false;
-        AudioMgr.PlaySE("hit", () => done = true);
-        Assert.True(Engine.RunUntil(() => se.isPlaying, 5000));
-        float start = Time.time;
-        Assert.True(Engine.RunUntil(() => done, 100));
-        Assert.InRange(Time.time - start, 0.49f, 0.6f);
-        Assert.False(se.isPlaying);
-
-        AudioMgr.SetSEVolume(0.3f);
-        AudioMgr.PlaySoleSE("voice");
-        Assert.True(Engine.RunUntil(() => sole.isPlaying, 5000));
-        Engine.RunFrames(30);
-        AudioMgr.PlaySoleSE("voice");
-        Engine.RunFrames(45);
-        Assert.True(sole.isPlaying);
-        Assert.Equal(0.3f, se.volume);
-        Assert.Equal(0.3f, sole.volume);
-
-        AudioMgr.DisableSE(true);
-        AudioMgr.PlaySE("hit");
-        Assert.False(se.isPlaying || sole.isPlaying);
-
-        AudioMgr.Clear();
-        AudioMgr.PlaySE("hit");
-        AudioMgr.PlayBGM("hit");
-        Engine.RunFrames(5);
-        Assert.Null(GameObject.Find("Audio"));
-        Assert.Null(Engine.LastException);
     }
 
     [Fact]
@@ -213,65 +127,6 @@ public class ManagerTests : IDisposable
     }
 
     [Fact]
-    public void HttpPost_DeliversTheResponseInUpdateOnTheMainThread()
-    {
-        string body = null, type = null;
-        ManualResetEvent answered = new ManualResetEvent(false);
-        using (LocalHttp http = new LocalHttp(c =>
-        {
-            body = new StreamReader(c.Request.InputStream).ReadToEnd();
-            type = c.Request.ContentType;
-            byte[] reply = Encoding.UTF8.GetBytes("ok:" + body);
-            c.Response.OutputStream.Write(reply, 0, reply.Length);
-            c.Response.Close();
-            answered.Set();
-        }))
-        {
-            string got = null;
-            int thread = 0;
-            HttpUtil.HttpPost(http.Url + "login", "user=a&pw=b", r =>
-            {
-                got = r;
-                thread = Thread.CurrentThread.ManagedThreadId;
-            });
-            Assert.True(answered.WaitOne(10000));
-            Thread.Sleep(200);
-            Assert.Null(got);
-            Assert.True(Run(() => got != null));
-            Assert.Equal("ok:user=a&pw=b", got);
-            Assert.Equal("application/x-www-form-urlencoded", type);
-            Assert.Equal(Thread.CurrentThread.ManagedThreadId, thread);
-        }
-    }
-
-    [Fact]
-    public void HttpPost_ToAServerThatNeverAnswers_ShowsTheNetworkErrorBoxThenCallsErrorAfterTimeout()
-    {
-        TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
-        silent.Start();
-        List<string> calls = new List<string>();
-        m_app.OnOKMsgBox = (text, ok) =>
-        {
-            calls.Add(text);
-            ok();
-        };
-        HttpUtil.Timeout = 1f;
-        try
-        {
-            HttpUtil.HttpPost("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/", "a=1", r => calls.Add("answer"), () => calls.Add("error"));
-            Run(() => false, 25);
-            Assert.Empty(calls);
-            Assert.True(Run(() => calls.Count > 0, 30));
-            Assert.Equal(new[] { TextDef.NetworkError, "error" }, calls);
-        }
-        finally
-        {
-            HttpUtil.Timeout = 15f;
-            silent.Stop();
-        }
-    }
-
-    [Fact]
     public void GraphicsResMgr_GetShader_FromItsListThenThroughShaderFind()
     {
         string url = UFTest.Bundle("shader/shared.bundle", UFTest.Asset("Custom/Listed", "Shader"), UFTest.Asset("Custom/Loaded", "Shader"));
@@ -322,5 +177,168 @@ public class ManagerTests : IDisposable
         Assert.Same(root.transform, frame.transform.parent);
         Assert.True(frame.transform.localScale == Vector3.one && frame.transform.localPosition == Vector3.zero);
         Assert.Equal(new[] { "reset UIRoot", "loaded UIRoot", "attach Frame", "fonts Frame" }, calls);
+    }
+}
+
+// AudioMgr and HttpUtil as the running client drives them: the Player's scene on a work copy of the shipped data,
+// set to LOCAL_TEST so that its startup contacts no server; ClientApp starts AudioMgr and updates both each frame.
+public class ClientServiceTests : IDisposable
+{
+    readonly string m_work;
+
+    public ClientServiceTests()
+    {
+        TestHarness.ResetStartup();
+        m_work = TestHarness.PrepareWorkCopy();
+        TestHarness.Configure(Path.Combine(m_work, "res/webplayer"), TestHarness.FreePort(), localTest: true);
+        StartUpScene.Build();
+        Engine.Frame();
+    }
+
+    public void Dispose()
+    {
+        TestHarness.ResetStartup();
+        Directory.Delete(m_work, true);
+    }
+
+    void Clip(string name, float length)
+    {
+        string dir = Directory.CreateDirectory(Path.Combine(m_work, "res/webplayer/audio")).FullName;
+        File.WriteAllText(Path.Combine(dir, name + ".bundle"), "{\"assets\":[" + UFTest.Asset(name, "AudioClip", "{\"length\":" + length + "}") + "]}");
+    }
+
+    [Fact]
+    public void AudioMgr_Bgm_FadesIn_SwitchesAfterAFadeOut_StopsAndDisables()
+    {
+        Clip("bgm1", 100f);
+        Clip("bgm2", 100f);
+        AudioSource bgm = GameObject.Find("Audio").GetComponents<AudioSource>()[0];
+
+        AudioMgr.PlayBGM("bgm1");
+        Assert.True(Engine.RunUntil(() => bgm.isPlaying, 5000));
+        Assert.Equal("bgm1", bgm.clip.name);
+        Assert.True(bgm.volume < 0.5f);
+        Engine.RunFrames(100);
+        Assert.Equal(1f, bgm.volume);
+        // Looping music stopped from outside plays again on the next frame.
+        bgm.Stop();
+        Engine.Frame();
+        Assert.True(bgm.isPlaying);
+
+        AudioMgr.SetBMGVolume(0.4f);
+        AudioMgr.PlayBGM("bgm2");
+        Assert.True(Engine.RunUntil(() => bgm.volume < 0.4f, 5000));
+        float fadeOut = Time.time;
+        Assert.True(Engine.RunUntil(() => bgm.clip.name == "bgm2", 100));
+        Assert.True(Time.time - fadeOut >= 0.9f);
+        Engine.RunFrames(100);
+        Assert.Equal(0.4f, bgm.volume);
+
+        AudioMgr.DisableBGM(true);
+        Assert.False(bgm.isPlaying);
+        AudioMgr.DisableBGM(false);
+        Assert.True(bgm.isPlaying);
+        Engine.RunFrames(100);
+        Assert.Equal(0.4f, bgm.volume, 3);
+
+        AudioMgr.StopBGM();
+        Engine.Frame();
+        Assert.False(bgm.isPlaying);
+        Assert.Null(bgm.clip);
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void AudioMgr_Se_CallsBackAfterTheClip_SoleSeRestarts_VolumesDisableAndClear()
+    {
+        Clip("hit", 0.5f);
+        Clip("voice", 2f);
+        AudioSource se = AudioMgr.GetSEAudioSource(), sole = AudioMgr.GetSoleSEAudioSource();
+
+        bool done = false;
+        AudioMgr.PlaySE("hit", () => done = true);
+        Assert.True(Engine.RunUntil(() => se.isPlaying, 5000));
+        float start = Time.time;
+        Assert.True(Engine.RunUntil(() => done, 100));
+        Assert.InRange(Time.time - start, 0.49f, 0.6f);
+        Assert.False(se.isPlaying);
+
+        AudioMgr.SetSEVolume(0.3f);
+        AudioMgr.PlaySoleSE("voice");
+        Assert.True(Engine.RunUntil(() => sole.isPlaying, 5000));
+        Engine.RunFrames(30);
+        AudioMgr.PlaySoleSE("voice");
+        Engine.RunFrames(45);
+        Assert.True(sole.isPlaying);
+        Assert.Equal(0.3f, se.volume);
+        Assert.Equal(0.3f, sole.volume);
+
+        AudioMgr.DisableSE(true);
+        AudioMgr.PlaySE("hit");
+        Assert.False(se.isPlaying || sole.isPlaying);
+
+        AudioMgr.Clear();
+        AudioMgr.PlaySE("hit");
+        AudioMgr.PlayBGM("hit");
+        Engine.RunFrames(5);
+        Assert.Null(GameObject.Find("Audio"));
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void HttpPost_DeliversTheResponseInUpdateOnTheMainThread()
+    {
+        string body = null, type = null;
+        ManualResetEvent answered = new ManualResetEvent(false);
+        using (LocalHttp http = new LocalHttp(c =>
+        {
+            body = new StreamReader(c.Request.InputStream).ReadToEnd();
+            type = c.Request.ContentType;
+            byte[] reply = Encoding.UTF8.GetBytes("ok:" + body);
+            c.Response.OutputStream.Write(reply, 0, reply.Length);
+            c.Response.Close();
+            answered.Set();
+        }))
+        {
+            string got = null;
+            int thread = 0;
+            HttpUtil.HttpPost(http.Url + "login", "user=a&pw=b", r =>
+            {
+                got = r;
+                thread = Thread.CurrentThread.ManagedThreadId;
+            });
+            Assert.True(answered.WaitOne(10000));
+            Thread.Sleep(200);
+            Assert.Null(got);
+            Assert.True(Engine.RunUntil(() => got != null, 5000));
+            Assert.Equal("ok:user=a&pw=b", got);
+            Assert.Equal("application/x-www-form-urlencoded", type);
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, thread);
+        }
+    }
+
+    [Fact]
+    public void HttpPost_ToAServerThatNeverAnswers_ShowsTheNetworkErrorBoxThenCallsErrorAfterTimeout()
+    {
+        TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        List<string> calls = new List<string>();
+        HttpUtil.Timeout = 1f;
+        try
+        {
+            HttpUtil.HttpPost("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/", "a=1", r => calls.Add("answer"), () => calls.Add("error"));
+            Engine.RunFrames(25);
+            Assert.False(MsgBox.s_instance.Actived);
+            Assert.True(Engine.RunUntil(() => MsgBox.s_instance.Actived, 30));
+            Assert.Equal(TextDef.NetworkError, MsgBox.s_instance.LabDescLabel.text);
+            Assert.Empty(calls);
+            MsgBox.s_instance.BtnOkListener.SendMessage("OnClick");
+            Assert.Equal(new[] { "error" }, calls);
+        }
+        finally
+        {
+            HttpUtil.Timeout = 15f;
+            silent.Stop();
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using JallaTor;
 using JallaTor.Application;
 using JallaTor.UI;
@@ -47,13 +46,6 @@ public class StartupTests : IDisposable
                 Directory.Delete(dir, true);
     }
 
-    // The settings of a package folder, pointed at the port: URLs live in config.txt only.
-    static void Configure(string pkg, int port, bool localTest = false)
-    {
-        string config = Regex.Replace(TestHarness.ConfigAt(port), "LOCAL_TEST *= *\\w+", "LOCAL_TEST = " + localTest.ToString().ToLower());
-        File.WriteAllText(Path.Combine(pkg, "config.txt"), config);
-    }
-
     // The Player's work copy of res/ and its startup scene, with the recorder on the facade before App.Start.
     // prepare gets the package folder (res/webplayer of the copy) to change before the first frame.
     void Start(Action<string> prepare)
@@ -90,7 +82,7 @@ public class StartupTests : IDisposable
     public void Startup_RunsEachStepInOrder_ToFontsAndAtlasRoot()
     {
         m_server = new UpgradeServerCopy(TestHarness.FreePort());
-        Start(pkg => Configure(pkg, m_server.Port));
+        Start(pkg => TestHarness.Configure(pkg, m_server.Port));
         Run(() => m_engineStarted, "EngineStart not reached");
 
         Assert.Equal(s_happy, Seen());
@@ -99,7 +91,13 @@ public class StartupTests : IDisposable
         Assert.Equal(0.5f, frame.LoadingBar.value, 3);
         Assert.False(Box.Actived);
         Assert.NotNull(FontMgr.Instance.GetFont("TitleFont"));
-        Assert.NotNull(AtlasMgr.Instance.GetAtlas("CommonAtlas"));
+        // The shipped atlases serve a frame through the App's hook.
+        GameObject ui = new GameObject("Frame");
+        ui.AddComponent<FrameAtlasInfo>().AtlasList = new List<string> { "CommonAtlas", "EmotionAtlas" };
+        bool atlasesLoaded = false;
+        App.Instance.OnLoadRequiredAtlas(ui, () => atlasesLoaded = true);
+        Run(() => atlasesLoaded, "atlases not loaded");
+        Assert.NotNull(AtlasMgr.Instance.GetAtlas("EmotionAtlas").spriteMaterial.mainTexture);
         Assert.NotNull(AppFacade.Instance.RetrieveProxy(JallaTor.Data.ProxyDef.PROXY_SERVER_LIST));
         Assert.NotEqual(0, m_server.Requests("/upgrade.json?guid="));
         Assert.NotEqual(0, m_server.Requests("/serverlist.json?channel=dev&version=1.0.0.0&platform="));
@@ -109,7 +107,7 @@ public class StartupTests : IDisposable
     public void Reloads_AfterStartup_FetchTheServerListAndLocalizationsAgain()
     {
         m_server = new UpgradeServerCopy(TestHarness.FreePort());
-        Start(pkg => Configure(pkg, m_server.Port));
+        Start(pkg => TestHarness.Configure(pkg, m_server.Port));
         Run(() => m_engineStarted, "EngineStart not reached");
         App app = App.Instance;
         int serverLists = m_server.Requests("/serverlist.json?"), urlReloads = 0, langReloads = 0;
@@ -132,7 +130,7 @@ public class StartupTests : IDisposable
     {
         Start(pkg =>
         {
-            Configure(pkg, TestHarness.FreePort());
+            TestHarness.Configure(pkg, TestHarness.FreePort());
             File.Delete(Path.Combine(pkg, "version.txt"));
         });
         Run(() => Box.Actived, "no box");
@@ -150,7 +148,7 @@ public class StartupTests : IDisposable
     {
         App.RequestTimeout = 1;
         int port = TestHarness.FreePort();
-        Start(pkg => Configure(pkg, port));
+        Start(pkg => TestHarness.Configure(pkg, port));
         Run(() => Box.Actived, "no box");
 
         Assert.Equal(s_happy.Take(7), Seen());
@@ -168,7 +166,7 @@ public class StartupTests : IDisposable
     {
         m_server = new UpgradeServerCopy(TestHarness.FreePort());
         File.WriteAllText(m_server.FilePath("serverlist.json"), "{ \"myList\": [1], \"lastLogin\": 1 }");
-        Start(pkg => Configure(pkg, m_server.Port));
+        Start(pkg => TestHarness.Configure(pkg, m_server.Port));
         Run(() => Box.Actived, "no box");
 
         Assert.Equal(s_happy.Take(14), Seen());
@@ -186,7 +184,7 @@ public class StartupTests : IDisposable
     public void LocalTest_StopsAfterCSharpConfigs()
     {
         // No server: a local test contacts no URL.
-        Start(pkg => Configure(pkg, TestHarness.FreePort(), localTest: true));
+        Start(pkg => TestHarness.Configure(pkg, TestHarness.FreePort(), localTest: true));
         Run(() => Seen().Contains("LoadCSharpConfSuccess"), "configs not loaded");
         Engine.RunFrames(60);
 
@@ -207,7 +205,7 @@ public class StartupTests : IDisposable
             string pkg = Directory.CreateDirectory(Path.Combine(stream, "res/ios")).FullName;
             foreach (string file in new[] { "version.txt", "pridetra_text.txt" })
                 File.Copy(Path.Combine(webplayer, file), Path.Combine(pkg, file));
-            Configure(pkg, m_server.Port);
+            TestHarness.Configure(pkg, m_server.Port);
             File.Copy(Path.Combine(TestHarness.Checkout, "res/res.zip"), Path.Combine(stream, "res.zip"));
             Directory.CreateDirectory(persistentRes);
             File.WriteAllText(Path.Combine(persistentRes, "version.txt"), "0.9.0.0");

@@ -72,10 +72,14 @@ internal static class TestHarness
         SetField(typeof(ResPathManager), "s_bInit", false);
     }
 
-    // The static state a startup leaves behind: engine objects, facade, singletons, caches, extraction and
+    // The static state a startup leaves behind: audio, engine objects, facade, singletons, caches, extraction and
     // config-loading state, the LoggerUI's GM line and the stand-in's platform, network, quit, URL and GUI input.
     public static void ResetStartup()
     {
+        AudioMgr.Clear();
+        ((IDictionary)FieldValue(typeof(AudioMgr), "m_seCacheDic")).Clear();
+        AudioMgr.SetBMGVolume(1f);
+        AudioMgr.SetSEVolume(1f);
         Engine.Reset();
         App.IsRunning = true;
         App.RequestTimeout = 5;
@@ -122,6 +126,13 @@ internal static class TestHarness
     public static string ConfigAt(int port)
     {
         return AtPort(File.ReadAllText(Path.Combine(Checkout, "res/webplayer/config.txt")), port);
+    }
+
+    // The settings of a package folder, pointed at the port, with LOCAL_TEST set as asked.
+    public static void Configure(string pkg, int port, bool localTest = false)
+    {
+        string config = Regex.Replace(ConfigAt(port), "LOCAL_TEST *= *\\w+", "LOCAL_TEST = " + localTest.ToString().ToLower());
+        File.WriteAllText(Path.Combine(pkg, "config.txt"), config);
     }
 
     // Frames with game time about real time, as the Player runs them, so game-time request timeouts mean what
@@ -328,6 +339,16 @@ static class UFTest
         }
         Root = Path.Combine(Path.GetTempPath(), "uftest-" + Guid.NewGuid().ToString("N")) + "/";
         Directory.CreateDirectory(Dir);
+    }
+
+    // A package folder as ResPathManager finds it on desktop (dataPath/../../res/webplayer/), with UFResource
+    // initialised and no path cached by an earlier test.
+    public static void InitRes()
+    {
+        UnityEngine.Application.dataPath = Directory.CreateDirectory(Root + "Player/Data").FullName;
+        TestHarness.ForgetResPaths();
+        UFResource.Init("");
+        ResPathManager.Init(Root);
     }
 
     public static void Cleanup()

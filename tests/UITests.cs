@@ -50,16 +50,6 @@ public class UITests : IDisposable
         return button.GetComponentInChildren<UILabel>().text;
     }
 
-    // A package folder as ResPathManager finds it on desktop (dataPath/../../res/webplayer/), with fresh
-    // UFResource managers (UFTest.Reset) and no path cached by an earlier test.
-    void InitRes()
-    {
-        UnityEngine.Application.dataPath = Directory.CreateDirectory(Path.Combine(m_dir, "Player/Data")).FullName;
-        TestHarness.ForgetResPaths();
-        UFResource.Init("");
-        ResPathManager.Init(m_dir);
-    }
-
     // Writes a file under the package folder (or another path under m_dir); JSON may use ' for ".
     void Write(string path, string text)
     {
@@ -152,6 +142,13 @@ public class UITests : IDisposable
         Engine.Frame();
         Assert.False(root.gameObject.activeSelf);
         Assert.Null(frame.ScreenBG.GetComponent<UITexture>());
+        // A box still opens with the start screen hidden.
+        int ok = 0;
+        MsgBox.ActiveOK("hidden", () => ok++);
+        Assert.Equal("hidden", MsgBox.s_instance.LabDescLabel.text);
+        MsgBox.s_instance.BtnOkListener.SendMessage("OnClick");
+        Assert.Equal(1, ok);
+        Engine.RunFrames(10);
         frame.Show();
 
         MsgBox.ActiveOK("busy", null);
@@ -170,7 +167,7 @@ public class UITests : IDisposable
     [Fact]
     public void AtlasMgr_LoadsRoot_FrameAtlasTexturesOnMaterial_UnloadClearsAllButCommon()
     {
-        InitRes();
+        UFTest.InitRes();
         Write("ngui/AtlasRoot.bundle", "{'mainAsset':'Root','assets':[{'name':'Root','type':'AtlasRoot','fields':{'AtlasList':['@CommonAtlas','@BagAtlas']}},"
             + "{'name':'CommonAtlas','type':'GameObject','components':[{'type':'UIAtlas'}]},{'name':'BagAtlas','type':'GameObject','components':[{'type':'UIAtlas'}]}]}");
         foreach (string tex in new[] { "CommonAtlas", "CommonAtlas_Alpha", "BagAtlas", "BagAtlas_Alpha" })
@@ -222,7 +219,7 @@ public class UITests : IDisposable
     [Fact]
     public void AtlasMgr_SetLang_LoadsLanguageAtlasOnceAndForgetsLoadedFrames()
     {
-        InitRes();
+        UFTest.InitRes();
         Write("ngui/AtlasRoot.bundle", "{'assets':[{'name':'Root','type':'AtlasRoot','fields':{'AtlasList':[]}}]}");
         Write("ngui/Localization1_English.bundle", "{'assets':[{'name':'Localization1','type':'GameObject','components':[{'type':'UIAtlas'}]}]}");
         AtlasMgr mgr = AtlasMgr.Instance;
@@ -252,7 +249,7 @@ public class UITests : IDisposable
     [Fact]
     public void FontMgr_Init_LoadsCommonAndBundledFonts_ThenGetFont()
     {
-        InitRes();
+        UFTest.InitRes();
         Write("res/Resources/CommonUI/Font/CommonFont.ttf", "");
         Write("font/Title.bundle", "{'assets':[{'name':'Title','type':'Font'}]}");
         Write("font/Num.bundle", "{'assets':[{'name':'Num','type':'GameObject','components':[{'type':'UIFont'}]}]}");

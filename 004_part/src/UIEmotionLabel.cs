@@ -53,6 +53,8 @@ public class UIEmotionLabel : UILabel
         ClearAllSprite();
         // 重置文本
         m_newEmotionText = "";
+        lastScale = 1;
+        lastIndex = 0;
 
         string texting = text;
 

@@ -4,8 +4,9 @@ using JallaTor.UI;
 namespace JallaTor.Application
 {
     /// <summary>
-    /// The client's App: sets the persistent path and joins the startup hooks to the classes that
-    /// serve them. Hooks of the script engine and the game's own configs stay unassigned.
+    /// The client's App: sets the persistent path, joins the startup hooks to the classes that
+    /// serve them, and starts and updates the services App itself does not drive (AudioMgr,
+    /// HttpUtil, ConfFact). Hooks of the script engine and the game's own configs stay unassigned.
     /// </summary>
     public class ClientApp : App
     {
@@ -48,11 +49,14 @@ namespace JallaTor.Application
         protected override void OnStart()
         {
             StartUpFrame.s_instance.Show();
+            AudioMgr.Start();
         }
 
         protected override void OnUpdate()
         {
             ConfFact.Update();
+            AudioMgr.Update();
+            HttpUtil.Update();
         }
     }
 }
