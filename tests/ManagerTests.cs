@@ -23,9 +23,7 @@ public class ManagerTests : IDisposable
     public ManagerTests()
     {
         UFTest.Reset();
-        UnityEngine.Application.dataPath = Directory.CreateDirectory(UFTest.Root + "Player/Data").FullName;
-        ResPathManager.Init(UFTest.Root);
-        TestHarness.ForgetResPaths();
+        UFTest.InitRes();
 
         m_app = TestHarness.NewApp(false);
         TestHarness.SetField(typeof(App), "s_instance", m_app);
