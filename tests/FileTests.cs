@@ -68,6 +68,11 @@ public class FileTests : IDisposable
         Assert.Equal("res.zip", SplitFileUtil.MergeFile(parts, outDir));
         Assert.Equal(data, File.ReadAllBytes(Path.Combine(outDir, "res.zip")));
 
+        string part3 = Path.Combine(parts, "res.zip.part3.package");
+        File.Move(part3, Path.Combine(m_root, "part3"));
+        Assert.False(SplitFileUtil.CheckMD5(parts, info)); // the last recorded part is missing
+        File.Move(Path.Combine(m_root, "part3"), part3);
+
         string part2 = Path.Combine(parts, "res.zip.part2.package");
         byte[] bytes = File.ReadAllBytes(part2);
         bytes[500] ^= 0xFF;

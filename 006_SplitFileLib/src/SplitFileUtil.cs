@@ -169,7 +169,8 @@ namespace SplitFileLib
                 index++;
             }
 
-            return true;
+            // Every recorded part must be on disk: a missing one would merge into a truncated file.
+            return index - 1 == cInfoDic.Count;
         }
 
         public class ChunkInfo
@@ -188,9 +189,11 @@ namespace SplitFileLib
 
         public static string GetFileHash(byte[] bytes)
         {
-            MD5 md5 = MD5.Create();
-            byte[] result = md5.ComputeHash(bytes);
-            return ConvertByteArrayToString(result);
+            using (MD5 md5 = MD5.Create())
+            {
+                byte[] result = md5.ComputeHash(bytes);
+                return ConvertByteArrayToString(result);
+            }
         }
 
         public static string ConvertByteArrayToString(byte[] bytes)
@@ -200,7 +203,7 @@ namespace SplitFileLib
             {
                 // Checksums are only ever built through this method, so the split and check sides
                 // produce matching strings for equal bytes.
-                result.Append(Convert.ToString(b, 16));
+                result.Append(b.ToString("x2"));
             }
             return result.ToString();
         }
