@@ -134,7 +134,7 @@ public class UIEmotionLabel : UILabel
     private int GenCarriageReturn(BetterList<Vector3> vectList, BetterList<int> indexList, ref string str, int startIndex, float spriteHeight, bool isWrap)
         {
         float charHeight = fontSize * gameObject.transform.localScale.x;
-        int count = Mathf.CeilToInt(spriteHeight / charHeight) - 1;
+        int count = Math.Max(0, Mathf.CeilToInt(spriteHeight / charHeight) - 1);
 
         // On a line that already got breaks, only the extra breaks still needed are added.
         if (CheckIfSameLine(vectList, indexList, startIndex, lastIndex))
