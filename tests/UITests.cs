@@ -164,8 +164,8 @@ public class UITests : IDisposable
         Assert.Null(Engine.LastException);
     }
 
-    [Fact]
-    public void AtlasMgr_LoadsRoot_FrameAtlasTexturesOnMaterial_UnloadClearsAllButCommon()
+    // AtlasMgr initialised from a root of CommonAtlas and BagAtlas, with their textures in the package.
+    AtlasMgr InitAtlasRoot()
     {
         UFTest.InitRes();
         Write("ngui/AtlasRoot.bundle", "{'mainAsset':'Root','assets':[{'name':'Root','type':'AtlasRoot','fields':{'AtlasList':['@CommonAtlas','@BagAtlas']}},"
@@ -176,12 +176,25 @@ public class UITests : IDisposable
         bool ready = false;
         mgr.Init(() => ready = true);
         Assert.True(Engine.RunUntil(() => ready, 1000));
+        return mgr;
+    }
+
+    static GameObject Frame(string name, params string[] atlases)
+    {
+        GameObject frame = new GameObject(name);
+        frame.AddComponent<FrameAtlasInfo>().AtlasList = new List<string>(atlases);
+        return frame;
+    }
+
+    [Fact]
+    public void AtlasMgr_LoadsRoot_FrameAtlasTexturesOnMaterial_UnloadClearsAllButCommon()
+    {
+        AtlasMgr mgr = InitAtlasRoot();
         UIAtlas bag = mgr.GetAtlas("BagAtlas");
         Assert.Equal("BagAtlas", bag.name);
         Assert.Null(mgr.GetAtlas("ShopAtlas"));
 
-        GameObject frame = new GameObject("BagFrame");
-        frame.AddComponent<FrameAtlasInfo>().AtlasList = new List<string> { "BagAtlas", "CommonAtlas", "Localization1" };
+        GameObject frame = Frame("BagFrame", "BagAtlas", "CommonAtlas", "Localization1");
         int loaded = 0;
         mgr.LoadRequiredAtlas(frame, () => loaded++);
         Assert.True(Engine.RunUntil(() => loaded > 0, 1000));
@@ -206,13 +219,35 @@ public class UITests : IDisposable
         Assert.Equal(0, UFResource.GetResourceRefCount(color));
         Assert.NotNull(mgr.GetAtlas("CommonAtlas").spriteMaterial.mainTexture);
 
-        // A frame that needs no atlas calls back at once; one without FrameAtlasInfo never does.
-        GameObject plain = new GameObject("Plain");
-        plain.AddComponent<FrameAtlasInfo>().AtlasList = new List<string>();
-        mgr.LoadRequiredAtlas(plain, () => loaded++);
+        // A frame that needs no atlas calls back at once, as does one whose atlases are only the
+        // localization atlas or missing from the root; one without FrameAtlasInfo never does.
+        mgr.LoadRequiredAtlas(Frame("Plain"), () => loaded++);
+        mgr.LoadRequiredAtlas(Frame("Titles", "Localization1", "ShopAtlas"), () => loaded++);
         mgr.LoadRequiredAtlas(new GameObject("Unexported"), () => loaded++);
         Engine.RunFrames(3);
-        Assert.Equal(3, loaded);
+        Assert.Equal(4, loaded);
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void AtlasMgr_FramesSharingAnAtlas_ReleaseItsTexturesOnTheLastUnload()
+    {
+        AtlasMgr mgr = InitAtlasRoot();
+        UIAtlas bag = mgr.GetAtlas("BagAtlas");
+        GameObject bagFrame = Frame("BagFrame", "BagAtlas");
+        GameObject shopFrame = Frame("ShopFrame", "BagAtlas", "CommonAtlas");
+
+        bool bagLoaded = false, shopLoaded = false;
+        mgr.LoadRequiredAtlas(bagFrame, () => bagLoaded = true);
+        Assert.True(Engine.RunUntil(() => bagLoaded, 1000));
+        mgr.LoadRequiredAtlas(shopFrame, () => shopLoaded = true);
+        Assert.True(Engine.RunUntil(() => shopLoaded, 1000));
+        Texture color = bag.spriteMaterial.GetTexture("_MainTex");
+        mgr.UnloadRequiredAtlas(bagFrame);
+        Assert.Same(color, bag.spriteMaterial.GetTexture("_MainTex"));
+        mgr.UnloadRequiredAtlas(shopFrame);
+        Assert.Null(bag.spriteMaterial.GetTexture("_MainTex"));
+        Assert.Equal(0, UFResource.GetResourceRefCount(color));
         Assert.Null(Engine.LastException);
     }
 
@@ -226,9 +261,7 @@ public class UITests : IDisposable
         bool ready = false;
         mgr.Init(() => ready = true);
         Assert.True(Engine.RunUntil(() => ready, 1000));
-        GameObject frame = new GameObject("Plain");
-        frame.AddComponent<FrameAtlasInfo>().AtlasList = new List<string>();
-        mgr.LoadRequiredAtlas(frame, () => { });
+        mgr.LoadRequiredAtlas(Frame("Plain"), () => { });
         Assert.True(mgr.CheckFrameReqStatus("Plain"));
 
         int done = 0;
@@ -240,9 +273,9 @@ public class UITests : IDisposable
         Assert.Equal("Localization1", loc.name);
         Assert.Same(loc, mgr.GetAtlas("Localization1_Title"));
 
+        // The language already set calls back at once.
         mgr.SetLang("English", () => done++);
-        Engine.RunFrames(3);
-        Assert.Equal(1, done);
+        Assert.Equal(2, done);
         Assert.Null(Engine.LastException);
     }
 

@@ -65,9 +65,15 @@ public class AtlasMgr
 
     public void SetLocalizationAtlas(string lang, Action callback)
     {
-        // Repeated calls for the same language return without invoking callback.
+        // Repeated calls for the same language invoke the callback at once.
         if (m_curLang == lang )
+        {
+            if (null != callback)
+            {
+                callback();
+            }
             return;
+        }
 
         m_curLang = lang;
 
@@ -77,6 +83,10 @@ public class AtlasMgr
         UFResource.ReqObject(ResPathManager.GetResPath("ngui/", "Localization1_" + lang + ".bundle"), (atlas) =>
             {
                 UFResource.AddResourceObjRef(atlas);
+                if (null != m_localizationAtlas)
+                {
+                    UFResource.ReleaseResourceObjRef(m_localizationAtlas.gameObject);
+                }
                 m_localizationAtlas = (atlas as GameObject).GetComponent<UIAtlas>();
 
                 if (null != callback)
@@ -185,6 +195,13 @@ public class AtlasMgr
             loadDic.Add(atlasName, 0);
         }
 
+        if (loadDic.Count == 0)
+        {
+            // 没有需要加载贴图的图集
+            callback();
+            return;
+        }
+
         // 加载frame需要的图集
         for (int count = 0; count < frameAtlasCfg.AtlasList.Count; count++)
         {
@@ -236,7 +253,9 @@ public class AtlasMgr
         bool bCallback = false;
         UFResource.ReqTexture(ResPathManager.GetResPath("ngui/", "tex_" + atlasName + ".bundle"), (tex) =>
             {
-                UFResource.AddResourceObjRef(tex);
+                // The material holds one reference per bound texture, which ClearAtlas releases.
+                if (atlas.spriteMaterial.GetTexture("_MainTex") != tex)
+                    UFResource.AddResourceObjRef(tex);
                 atlas.spriteMaterial.SetTexture("_MainTex", tex);
                 loadDic[atlasName]++;
                 // The callback fires once every listed atlas has both of its textures, in either
@@ -246,7 +265,8 @@ public class AtlasMgr
 
         UFResource.ReqTexture(ResPathManager.GetResPath("ngui/", "tex_" + atlas.name + "_Alpha.bundle"), (tex) => 
             {
-                UFResource.AddResourceObjRef(tex);
+                if (atlas.spriteMaterial.GetTexture("_AlphaTex") != tex)
+                    UFResource.AddResourceObjRef(tex);
                 loadDic[atlasName]++;
                 atlas.spriteMaterial.SetTexture("_AlphaTex", tex); 
                 // bCallback guards only against firing twice within one atlas; the completion
