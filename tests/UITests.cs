@@ -308,8 +308,9 @@ public class UITests : IDisposable
         Assert.Null(Engine.LastException);
     }
 
-    // A vertical grid of 2 per line and 3 visible lines of 100x100 cells under a UIRoot, with its camera.
-    static NGUIDragIcon DragGrid(Dictionary<int, GameObject> shown)
+    // A vertical grid of 2 per line and 3 visible lines of 100x100 cells under a UIRoot, with its camera
+    // (horizontal: 3 per column and 2 visible columns); ItemIcon holds the item template.
+    static NGUIDragIcon DragGrid(Dictionary<int, GameObject> shown, NGUIDragIcon.Movement dir = NGUIDragIcon.Movement.Vertical)
     {
         GameObject view = new GameObject("View");
         view.AddComponent<UIRoot>();
@@ -317,7 +318,7 @@ public class UITests : IDisposable
         drag.MaxLine = 3;
         drag.MaxRow = 2;
         drag.CellWidth = drag.CellHeight = 100;
-        drag.MoveDir = NGUIDragIcon.Movement.Vertical;
+        drag.MoveDir = dir;
         drag.UsingAnim = false;
         drag.UICam = Child(view, "Camera").AddComponent<UICamera>();
         drag.TargetObj = Child(view, "Grid");
@@ -325,6 +326,7 @@ public class UITests : IDisposable
         GameObject template = new GameObject("Icon");
         Child(template, "Label").AddComponent<UILabel>();
         template.SetActive(false);
+        drag.ItemIcon = template;
         drag.RefreshIconCallback = (go, i) =>
         {
             go.GetComponentInChildren<UILabel>().text = i.ToString();
@@ -406,6 +408,112 @@ public class UITests : IDisposable
         Engine.RunFrames(60);
         Assert.InRange(cam.localPosition.y, -0.1f, 0.1f);
         Assert.Equal(0f, drag.ScrollBar.value, 3);
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void NGUIDragIcon_RefreshSpecificLaysOutTheLinesItShows_AndScrollsOnFromThem()
+    {
+        var shown = new Dictionary<int, GameObject>();
+        NGUIDragIcon drag = DragGrid(shown);
+        List<GameObject> items = drag.GetObjList();
+        Transform cam = drag.UICam.transform;
+
+        // Item 11 is on line 6 of 10, with no Refresh before: the line goes to the top, and the
+        // pool holds lines 6 to 9 from slot 0.
+        drag.RefreshSpecific(20, 11);
+        Assert.Equal(-500f, cam.localPosition.y);
+        Assert.Equal(Enumerable.Range(10, 8), shown.Keys.OrderBy(i => i));
+        Assert.Same(items[0], shown[10]);
+        Assert.Equal(-500f, items[0].transform.localPosition.y);
+
+        // Scrolled on, the head line (slots 0 and 1) moves below the tail with the next data.
+        shown.Clear();
+        GameObject item = items[0];
+        item.SendMessage("OnPress", true);
+        item.SendMessage("OnDrag", new Vector2(0, 100));
+        item.SendMessage("OnDrag", new Vector2(0, 100));
+        item.SendMessage("OnPress", false);
+        Assert.Equal(new[] { 18, 19 }, shown.Keys.OrderBy(i => i));
+        Assert.Same(items[0], shown[18]);
+        Assert.Equal(-900f, items[0].transform.localPosition.y);
+
+        // Item 3 is on line 2, in the first screen: the view and the pool go back to the start.
+        shown.Clear();
+        drag.RefreshSpecific(20, 3);
+        Assert.Equal(0f, cam.localPosition.y);
+        Assert.Equal(Enumerable.Range(0, 8), shown.Keys.OrderBy(i => i));
+        Assert.Same(items[0], shown[0]);
+        Assert.Equal(0f, items[0].transform.localPosition.y);
+
+        // Item 2 is on line 1: each item of it shows in its own column.
+        shown.Clear();
+        drag.RefreshSpecific(20, 2);
+        Assert.Equal(Enumerable.Range(0, 8), shown.Keys.OrderBy(i => i));
+        Assert.Same(items[1], shown[1]);
+
+        // Item 19 of 19 is on the last line: the view goes to the end, the pool holds the last
+        // four lines, and the slot past the last item is hidden.
+        shown.Clear();
+        drag.RefreshSpecific(19, 19);
+        Assert.Equal(-700f, cam.localPosition.y);
+        Assert.Equal(Enumerable.Range(12, 7), shown.Keys.OrderBy(i => i));
+        Assert.Equal(-600f, items[0].transform.localPosition.y);
+        Assert.False(items[7].activeSelf);
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void NGUIDragIcon_HorizontalInitAgainKeepsTheAnchorOffsetOfTheEndBound()
+    {
+        NGUIDragIcon drag = DragGrid(new Dictionary<int, GameObject>(), NGUIDragIcon.Movement.Horizontal);
+        Child(drag.gameObject, "Anchor").AddComponent<UIAnchor>().transform.localPosition = new Vector3(-518, 0, 0);
+        drag.Init(drag.ItemIcon);
+        drag.Init(drag.ItemIcon);
+        drag.Refresh(12);
+        Transform cam = drag.UICam.transform;
+
+        // 4 columns, 2 visible: the end bound is 2 columns on, plus the anchor's 100 once.
+        GameObject item = drag.GetObjList()[0];
+        item.SendMessage("OnPress", true);
+        item.SendMessage("OnDrag", new Vector2(-100, 0));
+        item.SendMessage("OnDrag", new Vector2(-100, 0));
+        item.SendMessage("OnPress", false);
+        Engine.RunFrames(60);
+        Assert.InRange(cam.localPosition.x, 299.9f, 300.1f);
+        Assert.Equal(1f, drag.ScrollBar.value, 3);
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void NGUIDragIcon_PopItemShowsOnlyWhatTheLastLayoutQueued()
+    {
+        var shown = new Dictionary<int, GameObject>();
+        NGUIDragIcon drag = DragGrid(shown);
+        List<GameObject> items = drag.GetObjList();
+        drag.PopItem = true;
+
+        // Refreshed again with fewer items before the queue drains: only those pop in.
+        drag.Refresh(20);
+        Assert.True(items.All(go => !go.activeSelf));
+        drag.Refresh(3);
+        Engine.RunFrames(60);
+        Assert.Equal(new[] { 0, 1, 2 }, shown.Keys.OrderBy(i => i));
+        Assert.True(items.Take(3).All(go => go.activeSelf) && items.Skip(3).All(go => !go.activeSelf));
+
+        // A new count before the queue drains.
+        shown.Clear();
+        drag.Refresh(20);
+        drag.RefreshIconList(3);
+        Engine.RunFrames(60);
+        Assert.Equal(new[] { 0, 1, 2 }, shown.Keys.OrderBy(i => i));
+        Assert.True(items.Skip(3).All(go => !go.activeSelf));
+
+        // A jump to item 11 before the queue drains: its lines stay as laid out.
+        drag.Refresh(20);
+        drag.RefreshSpecific(20, 11);
+        Engine.RunFrames(60);
+        Assert.Equal("10", items[0].GetComponentInChildren<UILabel>().text);
         Assert.Null(Engine.LastException);
     }
 

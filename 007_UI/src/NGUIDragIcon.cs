@@ -64,6 +64,8 @@ public class NGUIDragIcon : MonoBehaviour
     private bool m_IsPressed;
     private bool m_IsAdjusted;
     private Coroutine cor;
+    //Init加到EndCamOffset上的锚点偏移
+    private int m_AnchorCamOffset;
 
     public bool Test;
     // Use this for initialization
@@ -155,6 +157,10 @@ public class NGUIDragIcon : MonoBehaviour
             if (UICam.transform.localPosition.x < vStartPos.x && delta.x > 0)
                 return;
             if (UICam.transform.localPosition.x > vEndPos.x && delta.x < 0)
+                return;
+            if (MoveDir == Movement.Vertical && UICam.transform.localPosition.y > vStartPos.y && delta.y < 0)
+                return;
+            if (MoveDir == Movement.Vertical && UICam.transform.localPosition.y < vEndPos.y && delta.y > 0)
                 return;
         }
         // Horizontal mode swaps x and y so the same vertical math serves both axes, then swaps
@@ -436,10 +442,10 @@ public class NGUIDragIcon : MonoBehaviour
 
         float denominator, molecular;
         // When the list fits on screen, a negative EndCamOffset shrinks the bar by that offset
-        // over one screen height.
+        // over one screen length along the scroll axis.
         if (tmpSize > 1 && EndCamOffset < 0)
         {
-            float denominators = CellHeight * MaxLine;
+            float denominators = MoveDir == Movement.Vertical ? CellHeight * MaxLine : CellWidth * MaxRow;
 
             tmpSize = (denominators + EndCamOffset) / denominators;
         }
@@ -555,6 +561,9 @@ public class NGUIDragIcon : MonoBehaviour
             foreach (GameObject go in m_ObjList)
                 Destroy(go);
             m_ObjList.Clear();
+            // Takes back the anchor offset the last Init added, so it is added once.
+            EndCamOffset -= m_AnchorCamOffset;
+            m_AnchorCamOffset = 0;
         }
 
         // One more line than is visible, so a line can be refilled off-screen before it shows.
@@ -592,7 +601,8 @@ public class NGUIDragIcon : MonoBehaviour
                 return;
             // This runs after m_MaxDisIconToCam has been set, so the extra horizontal offset only
             // changes the end bound and the scrollbar, not the recycle threshold.
-            EndCamOffset += (int)(Mathf.Abs(item.transform.localPosition.x + 568) * 2);
+            m_AnchorCamOffset = (int)(Mathf.Abs(item.transform.localPosition.x + 568) * 2);
+            EndCamOffset += m_AnchorCamOffset;
         }
     }
 
@@ -654,6 +664,8 @@ public class NGUIDragIcon : MonoBehaviour
         int indexCount = (MoveDir == Movement.Vertical ? MaxRow : MaxLine) * rowCount;
 
         m_dataIdx2GoDic.Clear();
+        m_ObjStack.Clear();
+        m_IdxStack.Clear();
         for (int i = 0; i < indexCount; i++)
         {
             // With PopItem, items stay hidden and are queued so Update shows one every 0.1 s.
@@ -697,6 +709,7 @@ public class NGUIDragIcon : MonoBehaviour
         Vector3 pos = UICam.transform.localPosition;
         pos.y = m_OriginalCam;
         UICam.transform.localPosition = pos;
+        m_IconCount = iconCount;
         int curIndex = MaxLine + 3;
         if ((float)specified / (float)MaxRow > MaxLine)
         {
@@ -715,6 +728,7 @@ public class NGUIDragIcon : MonoBehaviour
             int baseLine = lineCount - (MaxLine - 1);
             if (curLine > 1 && curLine < maxLine)
             {
+                Refresh(iconCount);
             }
             else
             {
@@ -722,6 +736,8 @@ public class NGUIDragIcon : MonoBehaviour
                 {
                     pos.y = GetCamAdjustPos(1).y;
                     UICam.transform.localPosition = pos;
+                    // The end view keeps the pool of the last lines, from the line before it.
+                    curLine = Math.Max(1, lineCount - MaxLine);
                 }
                 else
                 {
@@ -734,12 +750,16 @@ public class NGUIDragIcon : MonoBehaviour
                 tempV3.y = -1 * CellHeight * (curLine - 1);
 
                 m_dataIdx2GoDic.Clear();
-                // Touches exactly MaxLine + 1 lines of slots, the whole pool in vertical mode.
+                m_ObjStack.Clear();
+                m_IdxStack.Clear();
+                // Touches exactly MaxLine + 1 lines of slots, the whole pool in vertical mode; slots
+                // past the last item are hidden.
                 for (int i = 0; i != rowCount + MaxRow; ++i)
                 {
                     tempV3.x = m_ObjList[i % MaxRow].transform.localPosition.x;
+                    int dataIdx = (curLine - 1) * MaxRow + i;
 
-                    m_ObjList[i].SetActive(true);
+                    m_ObjList[i].SetActive(dataIdx < iconCount);
                     Debug.LogError(tempV3.y);
                     m_ObjList[i].transform.localPosition = tempV3;
                     if (0 == (i + 1) % MaxRow)
@@ -747,19 +767,19 @@ public class NGUIDragIcon : MonoBehaviour
                         tempV3.y = tempV3.y + (-1 * CellHeight);
                     }
 
-                    RefreshIconCallback(m_ObjList[i], specified - 1 + i);
-                    m_dataIdx2GoDic.Add(specified - 1 + i, m_ObjList[i]);
+                    if (dataIdx >= iconCount)
+                        continue;
+                    RefreshIconCallback(m_ObjList[i], dataIdx);
+                    m_dataIdx2GoDic.Add(dataIdx, m_ObjList[i]);
                 }
 
                 int listHead = (curLine - 1) < 0 ? 0 : (curLine - 1) * MaxRow;
-                // The head slot is estimated from the line's position modulo the pool size.
-                int listObjHead = (listHead % (MaxLine * MaxRow + MaxRow));
+                // The lines were laid out from slot 0, so slot 0 is the head slot.
+                int listObjHead = 0;
                 int listObjTail = (listObjHead - 1 < 0) ? (MaxRow * (MaxLine + 1) - 1) : listObjHead - 1;
                 m_IsAdjusted = false;
                 m_IconListHeadIdx = listHead;
 
-                //无接口获得listObj信息,伪造
-                //listObjHead现在为下集合起点，往后遍历get起始值(此为估计值不一定准确)
                 m_ObjListHeadIdx = listObjHead;
                 m_ObjListTailIdx = listObjTail;
                 RefreshScrollBar();
@@ -786,6 +806,8 @@ public class NGUIDragIcon : MonoBehaviour
         // restarts at slot 0.
         int indexCount = (MaxLine + 1) * MaxRow;
         m_dataIdx2GoDic.Clear();
+        m_ObjStack.Clear();
+        m_IdxStack.Clear();
         for (int i = 0; i < indexCount; i++)
         {
             m_ObjList[i].SetActive(true);
