@@ -154,6 +154,18 @@ public class UpgradeTests : IDisposable
     }
 
     [Fact]
+    public void NoVersionListEntryFromTheInstalledVersion_GivesUpgradeInfoFetchFailed()
+    {
+        File.WriteAllText(m_server.FilePath("newer/upgrade.json"), File.ReadAllText(m_server.FilePath("newer/upgrade.json")).Replace("\"Original_Version\": \"1.0.0.0\"", "\"Original_Version\": \"0.9.0.0\""));
+        Start("/newer/upgrade.json");
+        MsgBox box = OpenBox();
+        Assert.Equal(TextDef.FETCH_UPGRADE_FAIL_TEXT, box.LabDescLabel.text);
+        Assert.Equal(new[] { "UpgradeInfoFetchSuccess", "UpgradeInfoFetchFailed" }, m_recorder.Names());
+        Assert.Equal(0, m_server.Requests("/newer/upgrade_1.0.0.0.json"));
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
     public void RuntimeQuery_CallsOnNewVersionCatch_OnlyWhenTheServerVersionMovesOn()
     {
         App app = Start("/upgrade.json");

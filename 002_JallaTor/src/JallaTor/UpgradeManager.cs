@@ -172,9 +172,10 @@ namespace JallaTor
                         if (new VersionCode(vMainInfo.Original_Version) == appVersionInfoProxy.CurrentVersion)
                         {
                             StartUpgrade(vMainInfo);
-                            break;
+                            return;
                         }
                     }
+                    AppFacade.Instance.SendNotification("UpgradeInfoFetchFailed");
                 }
             }
         }
