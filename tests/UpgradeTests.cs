@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using JallaTor;
 using JallaTor.Application;
 using JallaTor.Data;
@@ -163,6 +164,34 @@ public class UpgradeTests : IDisposable
         Assert.Equal(new[] { "UpgradeInfoFetchSuccess", "UpgradeInfoFetchFailed" }, m_recorder.Names());
         Assert.Equal(0, m_server.Requests("/newer/upgrade_1.0.0.0.json"));
         Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void UpgradeInfoAnsweredAfterFifteenSeconds_IsStillDownloadedAndInstalled()
+    {
+        // A request timeout above the 15 s query watchdog, so a slow answer still arrives.
+        App.RequestTimeout = 30;
+        ManualResetEvent asked = new ManualResetEvent(false), answer = new ManualResetEvent(false);
+        using (LocalHttp slow = new LocalHttp(c =>
+        {
+            asked.Set();
+            answer.WaitOne(30000);
+            byte[] bytes = File.ReadAllBytes(m_server.FilePath("newer/upgrade.json"));
+            c.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            c.Response.Close();
+        }))
+        {
+            File.WriteAllText(Path.Combine(m_work, "res/webplayer/config.txt"), TestHarness.ConfigAt(m_server.Port).Replace("http://127.0.0.1:" + m_server.Port + "/upgrade.json", slow.Url + "newer/upgrade.json"));
+            App app = StartUpScene.Build();
+            bool started = false;
+            app.OnScriptStartUp = () => started = true;
+            Assert.True(TestHarness.RunInRealTime(() => asked.WaitOne(0), 300), "not asked");
+            Engine.Frame(16f);
+            answer.Set();
+            Assert.True(TestHarness.RunInRealTime(() => started, 900), "startup did not end");
+            Assert.Equal("1.0.1.0", VersionProxy().CurrentVersion.ToString());
+            Assert.Null(Engine.LastException);
+        }
     }
 
     [Fact]

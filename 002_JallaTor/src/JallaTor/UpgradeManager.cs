@@ -313,8 +313,7 @@ namespace JallaTor
                 }
             }
 
-            if (m_startQueryTick < 0) return;
-            if (m_QuerySuccTick < 0)
+            if (m_startQueryTick >= 0 && m_QuerySuccTick < 0)
             {
                 if (UnityEngine.Time.time - m_startQueryTick > 15f)
                 {
