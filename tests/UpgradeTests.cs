@@ -166,6 +166,24 @@ public class UpgradeTests : IDisposable
         Assert.Null(Engine.LastException);
     }
 
+    // A downloaded zip cut short, the plain one or the last part of the split one, cannot be unpacked: the IO error
+    // box opens and the version stays.
+    [Theory]
+    [InlineData("patch_1.0.1.0.zip")]
+    [InlineData("res_1.0.1.0.zip.part3.package")]
+    public void ZipCutShort_OpensTheIOErrorBox_AndKeepsTheVersion(string file)
+    {
+        string served = m_server.FilePath("newer/files/" + file);
+        File.WriteAllBytes(served, File.ReadAllBytes(served).Take(100).ToArray());
+        Start("/newer/upgrade.json");
+        MsgBox box = OpenBox();
+        Assert.Equal(TextDef.IO_EXCEPTION, box.LabDescLabel.text);
+        TestHarness.RunInRealTime(() => false, 15);
+        Assert.DoesNotContain("UpgradeFinish", m_recorder.Names());
+        Assert.Equal("1.0.0.0", VersionProxy().CurrentVersion.ToString());
+        Assert.Null(Engine.LastException);
+    }
+
     [Fact]
     public void UpgradeInfoAnsweredAfterFifteenSeconds_IsStillDownloadedAndInstalled()
     {

@@ -357,6 +357,11 @@ namespace JallaTor
                 return;
             }
             string fileName = MergeFile(tmpDir, tmpDir);
+            // Null with files left means the merge failed and was reported; an empty folder has nothing to merge or unpack.
+            if (fileName == null && System.IO.Directory.GetFiles(tmpDir).Length > 0)
+            {
+                return;
+            }
             string path = tmpDir + "/" + fileName;
             string persistentDataPath = ResPathManager.GetPersistentDataPath();
 
@@ -367,7 +372,7 @@ namespace JallaTor
                     UnityEngine.Debug.Log("Start unpack!");
 
                     string errMsg = string.Empty;
-                    if (ZipUtil.Unpack(path, persistentDataPath + "/res", string.Empty, (string filename, float progress)=> 
+                    if (fileName == null || ZipUtil.Unpack(path, persistentDataPath + "/res", string.Empty, (string filename, float progress)=> 
                     {
                         Command.ExtractResCmd.CurrentExtractFile = filename;
                         Command.ExtractResCmd.CurrentExtractProgress = progress;
@@ -375,8 +380,13 @@ namespace JallaTor
                     {
                         Command.ExtractResCmd.CurrentExtractFile = string.Empty;
                         UnityEngine.Debug.Log("Unpack succ!!!");
+                        m_unzipStatus = UnZipStatus.FINISH;
                     }  
-                    else UnityEngine.Debug.LogError(errMsg);
+                    else
+                    {
+                        UnityEngine.Debug.LogError(errMsg);
+                        if (App.Instance.OnIOException != null) App.Instance.OnIOException(new System.Exception(errMsg));
+                    }
                 }
                 catch (System.Exception ex)
                 {
@@ -387,8 +397,6 @@ namespace JallaTor
                 {
                     if (App.IsRunning)
                     {
-                        m_unzipStatus = UnZipStatus.FINISH;
-
                         try
                         {
                             System.IO.Directory.Delete(tmpDir, true);
@@ -475,6 +483,7 @@ namespace JallaTor
             catch (System.Exception ex)
             {
                 if (App.Instance.OnIOException != null) App.Instance.OnIOException(ex);
+                return null;
             }
             return fileName;
         }
@@ -540,6 +549,7 @@ namespace JallaTor
                 catch (System.Exception ex)
                 {
                     if (App.Instance.OnIOException != null) App.Instance.OnIOException(ex);
+                    return;
                 }
 
                 if (fInfo.FileName.IndexOf(".zip") > 0 && fInfo.FileName.IndexOf(".package") < 0)
@@ -565,7 +575,11 @@ namespace JallaTor
                                 m_bBusy = false;
                                 m_bNeedCheckFinish = true;
                             }  
-                            else UnityEngine.Debug.LogError(errMsg);
+                            else
+                            {
+                                UnityEngine.Debug.LogError(errMsg);
+                                if (App.Instance.OnIOException != null) App.Instance.OnIOException(new System.Exception(errMsg));
+                            }
                         }
                         catch (System.Exception ex)
                         {
