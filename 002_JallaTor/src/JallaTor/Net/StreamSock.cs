@@ -161,6 +161,7 @@ namespace JallaTor.Net
 			_sendQueue.Clear();
 			_recvQueue.Clear();
 			_recvSize = 0;
+			_sendSize = 0;
 			Array.Clear(_recvBuffer, 0, _recvBuffer.Length);
 			Array.Clear(_sendBuffer, 0, _sendBuffer.Length);
 		}
@@ -180,6 +181,7 @@ namespace JallaTor.Net
         public static bool _usingEncrypt = false;
 
         int _recvSize = 0;
+        int _sendSize = 0;
 
         byte[] _recvBuffer = new byte[1048576];
         byte[] _sendBuffer = new byte[1048576];
@@ -258,7 +260,7 @@ namespace JallaTor.Net
         {
             if (_sock == null)
                 return;
-            int sendLen = 0;
+            int sendLen = _sendSize;
             while (_sendQueue.Count > 0)
             {
                 Packet pack = _sendQueue.Peek();
@@ -301,7 +303,10 @@ namespace JallaTor.Net
             {
                 _lastSendSize = sendLen;
                 Array.Copy(_sendBuffer, 0, _lastSendBuffer, 0, sendLen);
-                _sock.Send(_sendBuffer, 0, sendLen, SocketFlags.None);
+                int sent = _sock.Send(_sendBuffer, 0, sendLen, SocketFlags.None);
+                // A non-blocking socket may take only part; the rest goes first next time.
+                _sendSize = sendLen - sent;
+                Array.Copy(_sendBuffer, sent, _sendBuffer, 0, _sendSize);
                 _lastSendSize = 0;
             }
         }
