@@ -126,6 +126,22 @@ public class StartupTests : IDisposable
     }
 
     [Fact]
+    public void NoDependencyBundles_LocalizationsStillLoadBeforeTheFonts()
+    {
+        m_server = new UpgradeServerCopy(TestHarness.FreePort());
+        Start(pkg =>
+        {
+            TestHarness.Configure(pkg, m_server.Port);
+            string conf = Path.Combine(pkg, "pridetra_config.txt");
+            File.WriteAllText(conf, File.ReadAllText(conf).Replace("[\"Depedencies.bundle\"]", "[]"));
+        });
+        Run(() => m_engineStarted, "EngineStart not reached");
+
+        Assert.Equal(s_happy, Seen());
+        Assert.Equal(0.5f, StartUpFrame.s_instance.LoadingBar.value, 3);   // the localizations' share is in
+    }
+
+    [Fact]
     public void MissingPackageVersion_FetchVersionInfoFailed_OpensBoxThatQuits()
     {
         Start(pkg =>

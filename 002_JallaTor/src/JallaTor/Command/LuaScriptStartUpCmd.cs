@@ -61,7 +61,7 @@ namespace JallaTor.Command
             m_depedeciesCount = depedenciesResList.Count;
             if (depedenciesResList.Count == 0)
             {
-                OnStart();
+                LoadLocalizations();
             }
             for (int i = 0; i < depedenciesResList.Count; i++)
             {
