@@ -60,6 +60,13 @@ public class CommonTests : IDisposable
     }
 
     [Fact]
+    public void SysUtil_Base64Decode_KeepsZeroBytes()
+    {
+        string text = "a\0b\0\0c";   // zeros at the second and third place of a 3-byte group
+        Assert.Equal(text, SysUtil.Base64Decode(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(text))));
+    }
+
+    [Fact]
     public void SystemConfigInfo_ReadsKeysAndDefaultsTimeZone()
     {
         var info = new SystemConfigInfo("UPGRADE_URL = http://127.0.0.1:1/up.json\nurls_config = http://127.0.0.1:1/list.json\n" +

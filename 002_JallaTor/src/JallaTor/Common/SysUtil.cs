@@ -125,9 +125,9 @@ namespace JallaTor.Common
                     outstr[2] = 0;
                 }
                 outMessage.Add(outstr[0]);
-                if (outstr[1] != 0)
+                if (instr[2] != 0x40)
                     outMessage.Add(outstr[1]);
-                if (outstr[2] != 0)
+                if (instr[3] != 0x40)
                     outMessage.Add(outstr[2]);
             }
             byte[] outbyte = (byte[])outMessage.ToArray(Type.GetType("System.Byte"));
