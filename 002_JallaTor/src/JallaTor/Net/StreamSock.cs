@@ -283,7 +283,7 @@ namespace JallaTor.Net
                     packLen = data.Length;
                 }
 
-                if (sendLen + packLen + 4 > _sendBuffer.Length)
+                if (sendLen + packLen + 5 > _sendBuffer.Length)
                 {
                     break;
                 }
