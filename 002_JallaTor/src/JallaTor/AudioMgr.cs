@@ -158,7 +158,7 @@ namespace JallaTor
 
                 // Checked again because two requests for the same uncached name can both be in
                 // flight.
-                if (!m_seCacheDic.ContainsKey(audioName))
+                if (sound != null && !m_seCacheDic.ContainsKey(audioName))
                 {
                     m_seCacheDic.Add(audioName, sound);
                 }
@@ -195,7 +195,7 @@ namespace JallaTor
 
                 InternalPlaySoleSE(sound, volumeScale, callback);
 
-                if (!m_seCacheDic.ContainsKey(audioName))
+                if (sound != null && !m_seCacheDic.ContainsKey(audioName))
                 {
                     m_seCacheDic.Add(audioName, sound);
                 }
