@@ -125,13 +125,13 @@ namespace JallaTor
         {
             if (string.IsNullOrEmpty(audioName)) return;
 
-            PlaySE(audioName, m_seVolume);
+            PlaySE(audioName, 1.0f);
         }
         public static void PlaySE(string audioName, System.Action callback)
         {
             if (string.IsNullOrEmpty(audioName)) return;
 
-            PlaySE(audioName, m_seVolume, callback);
+            PlaySE(audioName, 1.0f, callback);
         }
 
         public static void PlaySE(string audioName, float volumeScale)
