@@ -26,12 +26,11 @@ namespace JallaTor
         long _lastResetLocalTick = 0;
 
         /// <summary>
-        /// Starts from the device UTC clock, then treats it as zone-shifted local time, so
-        /// LocalUTCMillis starts out _timeZone hours off from true UTC until the first reset.
+        /// Starts from the device UTC clock shifted to the zone, as ResetSysTimeByUTC keeps it.
         /// </summary>
         public ClockMgr()
         {
-            _lastResetLocalTick = DateTime.UtcNow.Ticks;
+            _lastResetLocalTick = DateTime.UtcNow.Ticks + ZoneOffset;
             _localSysTick = _lastResetLocalTick;
             _lastResetUtsMs = GetUtcMsByDateTime(new DateTime(_localSysTick, DateTimeKind.Utc));
             _localUtcMs = _lastResetUtsMs;
