@@ -296,7 +296,7 @@ namespace JallaTor.Net
 			int newSize = Position + increament;
             SysUtil.Assert(newSize <= 1048576, "required buffer is too long to pck max length: " + 1048576);
 			int allocateSize = newSize > Capability * 2 ? newSize : Capability * 2;
-            allocateSize = newSize > 1048576 ? 1048576 : allocateSize;
+            allocateSize = allocateSize > 1048576 ? 1048576 : allocateSize;
 			byte[] newBuf = new byte[allocateSize];
 			System.Array.Copy(buffer, newBuf, size);
 			buffer = newBuf;
