@@ -6,6 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using UnityEngine;
 using UnityFramework.Resource;
@@ -148,6 +150,40 @@ public class ResourceTests : IDisposable
     }
 
     [Fact]
+    public void ATimedOutLoad_LeavesTheNextLoadOfItsTaskAlone()
+    {
+        ManualResetEvent slow = new ManualResetEvent(false), next = new ManualResetEvent(false);
+        using (LocalHttp http = new LocalHttp(c =>
+        {
+            bool isSlow = c.Request.Url.AbsolutePath.EndsWith("slow");
+            (isSlow ? slow : next).WaitOne(10000);
+            byte[] body = Encoding.UTF8.GetBytes(isSlow ? "old" : "new");
+            c.Response.OutputStream.Write(body, 0, body.Length);
+            c.Response.Close();
+        }))
+        {
+            bool failed = false;
+            UFResource.AddTimeoutTick(UFResource.DownloadResource(http.Url + "webplayer/slow", b => { }, null, () => failed = true), 1f);
+            Assert.True(Engine.RunUntil(() => failed, 100));
+            byte[] got = null;
+            bool answered = false;
+            UFResource.DownloadResource(http.Url + "webplayer/next", b =>
+            {
+                got = b;
+                answered = true;
+            });
+            slow.Set();
+            Engine.RunFrames(20);
+            Thread.Sleep(200);
+            Engine.RunFrames(5);
+            Assert.False(answered);
+            next.Set();
+            Assert.True(Engine.RunUntil(() => answered, 5000));
+            Assert.Equal("new", Encoding.UTF8.GetString(got));
+        }
+    }
+
+    [Fact]
     public void DownloadResource_ReportsProgressAndBytes()
     {
         byte[] body = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray();
@@ -247,5 +283,39 @@ public class ResourceTests : IDisposable
         object conf = typeof(UFResource).GetProperty("UFResourceConfig", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null, null);
         Assert.Equal(37, conf.GetType().GetField("VersionCode").GetValue(conf));
         Assert.Throws<FormatException>(() => UFResource.SetVersion("1.2.beta"));
+    }
+
+    static byte[] Des(string text, string key)
+    {
+        using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
+        {
+            byte[] data = Encoding.UTF8.GetBytes(text);
+            return des.CreateEncryptor(Encoding.UTF8.GetBytes(key), new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }).TransformFinalBlock(data, 0, data.Length);
+        }
+    }
+
+    [Fact]
+    public void EncryptedBundles_LoadWithTheKey_AndReachOnFailedWhenMissingOrUnreadable()
+    {
+        UFResource.SetStreamType(ResourceStreamType.UnCompressed | ResourceStreamType.Encrypted);
+        UFResource.SetDESKey("bundlek1");
+        Directory.CreateDirectory(UFTest.Dir + "shader");
+        string sealedFile = UFTest.Dir + "shader/sealed.bundle", bad = UFTest.Dir + "shader/bad.bundle";
+        File.WriteAllBytes(sealedFile, Des("{\"assets\":[" + UFTest.Asset("Custom/Sealed", "Shader") + "]}", "bundlek1"));
+        File.WriteAllBytes(bad, Des("not a bundle", "bundlek1"));
+        int failed = 0;
+        bool loaded = false;
+        UFResource.ReqAssetBundle(sealedFile, () => loaded = true, () => failed++);
+        Assert.True(Engine.RunUntil(() => loaded, 1000));
+        Assert.NotNull(Shader.Find("Custom/Sealed"));
+
+        UFResource.ReqAssetBundle(UFTest.Dir + "shader/none.bundle", () => { }, () => failed++);
+        Assert.True(Engine.RunUntil(() => failed == 1, 100));
+        UFResource.ReqAssetBundle(bad, () => { }, () => failed++);
+        Assert.True(Engine.RunUntil(() => failed == 2, 100));
+        File.Copy(sealedFile, UFTest.Dir + "shader/copy.bundle");
+        UFResource.SetDESKey("another1");
+        UFResource.ReqAssetBundle(UFTest.Dir + "shader/copy.bundle", () => { }, () => failed++);
+        Assert.True(Engine.RunUntil(() => failed == 3, 100));
     }
 }

@@ -122,6 +122,17 @@ namespace UnityFramework.Resource
 			OnClearTask(resName);
 		}
 
+		/// <summary>
+		/// A load whose bundle gives no asset fails as a failed download does: the failure
+		/// callbacks run and the task is released, so a later request loads again.
+		/// </summary>
+		internal void OnDecompressFailed(string resName) {
+			if (m_taskDic.ContainsKey(resName)) {
+				m_taskDic[resName].InvokeOnFailedCallback();
+				OnClearTask(resName);
+			}
+		}
+
 		internal void OnClearTask(string resName){
 			if (m_taskDic.ContainsKey(resName)) {
 				// The task goes back to the shared pool here, so any caller still holding it must
@@ -137,10 +148,10 @@ namespace UnityFramework.Resource
 		internal void Update() 
 		{
 			// At most MAX_LOADING_COUNT tasks start per frame; the extra Count check stops
-			// starting once the loading list already exceeds the limit.
+			// starting once the loading list already holds the limit.
 			int loadingCount = MAX_LOADING_COUNT;
 			while (true) {
-				if (m_waitList.Count == 0 || loadingCount == 0 || m_loadingList.Count > MAX_LOADING_COUNT)
+				if (m_waitList.Count == 0 || loadingCount == 0 || m_loadingList.Count >= MAX_LOADING_COUNT)
 					break;
 				UFLoaderTask task = m_waitList [0];
 				m_waitList.RemoveAt (0);
@@ -148,9 +159,9 @@ namespace UnityFramework.Resource
 				task.StartLoad ();
 				loadingCount--;
 			}
-            // Indexed loop with a live Count: a task that fails in its Update removes itself from
-            // this list, which shifts later items down by one.
-            for (int i = 0; i < m_loadingList.Count; i++)
+            // Backwards: a task that fails in its Update removes itself from this list, which
+            // shifts only the items already updated.
+            for (int i = m_loadingList.Count - 1; i >= 0; i--)
             {
                 m_loadingList[i].Update();
             }

@@ -144,15 +144,21 @@ namespace UnityFramework.Resource
                         {
                             byte[] buffer = System.IO.File.ReadAllBytes(m_url);
                             buffer = UFEncrypt.DecryptDES(buffer, UFResource.UFResourceConfig.DESKey);
+                            if (buffer == null)
+                            {
+                                InvokeOnFailedCallback();
+                                m_loadMgr.OnLoadFailed(this);
+                                return;
+                            }
                             m_resObj.Status = Status.Loading;
 
                             m_script.StartCoroutine(CoroutineCreateAssetBundle(buffer));
                         }
                         catch (Exception e)
                         {
-                            // On a read or decrypt error only a log is written; no failure
-                            // callback runs and the task stays in the loading list.
                             Debug.LogError("open file exception:" + m_resObj.ResName + " ex:" + e.ToString());
+                            InvokeOnFailedCallback();
+                            m_loadMgr.OnLoadFailed(this);
                         }
                     }
                     else
@@ -188,6 +194,12 @@ namespace UnityFramework.Resource
             if (m_createABOp.isDone)
             {
                 m_loadedAssetBundle = m_createABOp.assetBundle;
+                if (m_loadedAssetBundle == null)
+                {
+                    InvokeOnFailedCallback();
+                    m_loadMgr.OnLoadFailed(this);
+                    yield break;
+                }
                 m_loaded = true;
                 m_loadMgr.OnLoaded(this);
             }
@@ -208,8 +220,10 @@ namespace UnityFramework.Resource
             // Set on each attempt, so after a retry the timeout counts from the newest request.
             m_startLoadTick = Time.time;
             m_www = new WWW(url);
-            yield return m_www;
-            if (m_www != null)
+            WWW www = m_www;
+            yield return www;
+            // After a timeout the task is back in the pool, and may be loading another resource.
+            if (m_www == www)
             {
                 if (string.IsNullOrEmpty(m_www.error))
                 {
@@ -225,6 +239,7 @@ namespace UnityFramework.Resource
                     if (m_retryCount > 0)
                     {
                         m_retryCount--;
+                        SafeReleaseWWW();
                         StartLoad();
                     }
                     else
@@ -249,7 +264,8 @@ namespace UnityFramework.Resource
             if(ResObj.GetTimeoutTick() > 0 && m_startLoadTick > 0 && Time.time - m_startLoadTick > ResObj.GetTimeoutTick())
             {
                 // After this the task has been through DeInit and returned to the pool, yet
-                // progress callbacks still run below; their lists were cleared by DeInit.
+                // progress callbacks still run below; their lists were cleared by DeInit. The
+                // request's coroutine finds m_www changed and reports nothing.
                 InvokeOnFailedCallback();
                 m_loadMgr.OnLoadFailed(this);
                 m_startLoadTick = -1;
