@@ -285,6 +285,24 @@ public class ResourceTests : IDisposable
         Assert.Throws<FormatException>(() => UFResource.SetVersion("1.2.beta"));
     }
 
+    [Fact]
+    public void ABundleWithoutAnAsset_ReachesOnFailed_AndLoadsOnceMended()
+    {
+        string file = UFTest.Dir + "shader/broken.bundle";
+        Directory.CreateDirectory(UFTest.Dir + "shader");
+        File.WriteAllText(file, "not a bundle");
+        int failed = 0;
+        bool loaded = false;
+        UFResource.ReqAssetBundle("file://" + file, () => loaded = true, () => failed++);
+        Assert.True(Engine.RunUntil(() => failed == 1, 1000));
+
+        UFTest.Bundle("shader/broken.bundle", UFTest.Asset("Custom/Mended", "Shader"));
+        UFResource.ReqAssetBundle("file://" + file, () => loaded = true, () => failed++);
+        Assert.True(Engine.RunUntil(() => loaded, 1000));
+        Assert.Equal(1, failed);
+        Assert.Null(Engine.LastException);
+    }
+
     static byte[] Des(string text, string key)
     {
         using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
@@ -317,5 +335,56 @@ public class ResourceTests : IDisposable
         UFResource.SetDESKey("another1");
         UFResource.ReqAssetBundle(UFTest.Dir + "shader/copy.bundle", () => { }, () => failed++);
         Assert.True(Engine.RunUntil(() => failed == 3, 100));
+    }
+
+    // fx/main.bundle depends on fx/shared.bundle.
+    static string[] MainAndShared()
+    {
+        UFResource.AddFolderInfos(new[] { 1 }, new[] { "fx/" });
+        UFResource.AddResInfos(new[] { 1, 2 }, new[] { "main.bundle", "shared.bundle" });
+        UFResource.AddDepedencyDatas(new[] { new UFDepedencyData { FolderIdx = 1, ResIdx = 1, FolderIdxs = new[] { 1 }, ResIdxs = new[] { 2 } } });
+        UFResource.UFDepedencyDataMgr.InitResPathInfo("file://" + UFTest.Dir, "file://" + UFTest.Dir + "upgrade/");
+        return new[] { UFTest.Bundle("fx/main.bundle", UFTest.Asset("Main", "Material")), UFTest.Bundle("fx/shared.bundle", UFTest.Asset("SharedTex", "Texture2D")) };
+    }
+
+    [Fact]
+    public void APeriodicClear_ReleasesDependenciesOnlyOfWhatItClears()
+    {
+        UFResource.ClearUnusedResourceObject();
+        string[] urls = MainAndShared();
+        Object m = UFTest.Load<Object>(cb => UFResource.ReqObject(urls[0], o => cb(o)));
+        Object s = UFTest.Load<Object>(cb => UFResource.ReqObject(urls[1], o => cb(o)));
+        Engine.RunFrames(2, 100f);
+        UFResource.AddResourceObjRef(m);
+        UFResource.ReleaseResourceObjRef(m);
+        UFResource.SetAutoClearResourcePool(true);
+
+        Engine.RunFrames(2, 100f);
+        Assert.Equal(1, UFResource.GetResourceRefCount(s));
+        Engine.RunFrames(3, 100f);
+        Assert.Equal(-1, UFResource.GetResourceRefCount(m));
+        Assert.Equal(-1, UFResource.GetResourceRefCount(s));
+    }
+
+    [Fact]
+    public void AFailedReload_TakesTheEntryOutOfTheInstanceMap()
+    {
+        string[] urls = MainAndShared();
+        Object s = UFTest.Load<Object>(cb => UFResource.ReqObject(urls[1], o => cb(o)));
+        File.Delete(urls[1].Substring("file://".Length));
+        UFResource.ReqObject(urls[0], o => { });
+        Assert.True(Engine.RunUntil(() => UFResource.GetResourceRefCount(s) == -1, 1000));
+    }
+
+    [Fact]
+    public void ASynchronousDecompress_OnAPooledAsyncTask_ReleasesItsLoadAtOnce()
+    {
+        string tex = UFTest.Bundle("texture/pair.bundle", UFTest.Asset("Grass", "Texture2D"), UFTest.Asset("Sand", "Texture2D"));
+        UFTest.Load<Texture>(cb => UFResource.ReqTexture(tex, "Sand", t => cb(t)));
+        Engine.Frame();
+        string url = UFTest.Bundle("conf/after.bundle", UFTest.Asset("After", "TextAsset"));
+        UFTest.Load<Object>(cb => UFResource.ReqObject(url, o => cb(o)));
+        object tasks = TestHarness.FieldValue(TestHarness.FieldValue(typeof(UFResource), "m_ufLoadMgr"), "m_taskDic");
+        Assert.False(((System.Collections.IDictionary)tasks).Contains(url));
     }
 }

@@ -9,7 +9,7 @@ namespace UnityFramework.Resource
 {
 	/// <summary>
 	/// Tracks decompress tasks by resource name. A name leaves m_taskDic when its dependency count
-	/// reaches zero or when its async task finishes.
+	/// reaches zero or, unless it is a dependency, when its async task finishes.
 	/// </summary>
 	internal class UFDeCompressMgr
 	{
@@ -123,8 +123,12 @@ namespace UnityFramework.Resource
 			{
 				// 异步加载的资源，待所有资源加载完成，统一清理
 				m_asyncDeCompressCnt--;
-				m_taskDic.Remove(key);
-				m_asyncUnloadTaskList.Add(task);
+				// A dependency's task stays in m_taskDic, as a synchronous one does, for DeInitTask.
+				if (!resObj.IsDepedency)
+				{
+					m_taskDic.Remove(key);
+					m_asyncUnloadTaskList.Add(task);
+				}
 			}
 		}
 

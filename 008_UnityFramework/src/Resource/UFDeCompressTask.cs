@@ -33,7 +33,7 @@ namespace UnityFramework.Resource
 
         internal void Reset()
         {
-
+            m_bAsyncDeCompress = false;
         }
 
         internal void Store()

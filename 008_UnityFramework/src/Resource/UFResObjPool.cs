@@ -125,7 +125,11 @@ namespace UnityFramework.Resource
 				if (dic.ContainsKey(resName))
 				{
 					// The object goes back to its pool before its dictionary entry is removed; its
-					// instance map entry is left in place.
+					// instance map entry goes too, as it would point at a reused object.
+					if (resObj.UnityObject != null)
+					{
+						m_resObjectInstanceMap.Remove(resObj.UnityObject.GetInstanceID());
+					}
 					UFResource.s_resObjPool.Store(resObj);
 					dic.Remove(resName);
 				}
@@ -191,8 +195,13 @@ namespace UnityFramework.Resource
 			}
             if (asset == null)
             {
-                // A null asset leaves the object without a map entry and its status and callbacks
-                // unchanged.
+                // A null asset is a failed load: as in UFLoadMgr.OnLoadFailed the callbacks are
+                // dropped and the object leaves the dictionary, so a later request loads again. It
+                // is not stored in the object pool, as its decompress task still holds it.
+                resObj.Status = Status.Invalid;
+                resObj.ClearAllCallBack();
+                m_resObjDic[(int)resObj.UFLoaderObjectType].Remove(resObj.ResName);
+                UFResource.UFLoadMgr.OnDecompressFailed(resObj.ResName);
                 return;
             }
 			// Add throws if the new asset's instance ID is already mapped.
@@ -244,9 +253,10 @@ namespace UnityFramework.Resource
 				foreach(string resName in dic.Keys)
                 {
 					UFResourceObject resObj = dic[resName];
-                    // First pass: unused objects that are not dependencies release their
-                    // dependencies, so the second pass can see those as unused as well.
-                    if (resObj.IsValid && resObj.RefCount == 0 && resObj.IsDepedency == false)
+                    // First pass: unused objects that are not dependencies and will be cleared release
+                    // their dependencies, so the second pass can see those as unused as well.
+                    if (resObj.IsValid && resObj.RefCount == 0 && resObj.IsDepedency == false
+                        && (atOnce || (Time.time - resObj.LastUseTime) > UFResource.UFResourceConfig.ResourceObjectToBeClearedThreshholdTime))
                     {
                         resObj.ReleaseDepedenciesRef();
                     }
