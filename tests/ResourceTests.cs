@@ -286,6 +286,17 @@ public class ResourceTests : IDisposable
     }
 
     [Fact]
+    public void UnLoadScene_OfAQueuedScene_DropsItsCallback()
+    {
+        string url = UFTest.Bundle("scene/port.bundle", UFTest.Asset("Port", "TextAsset"));
+        bool called = false;
+        UFResource.ReqScene(url, s => called = true);
+        UFResource.UnLoadScene(url);
+        Assert.True(Engine.RunUntil(() => UFResource.ReqScene(url, s => { }) == "0", 1000));
+        Assert.False(called);
+    }
+
+    [Fact]
     public void ABundleWithoutAnAsset_ReachesOnFailed_AndLoadsOnceMended()
     {
         string file = UFTest.Dir + "shader/broken.bundle";

@@ -58,6 +58,7 @@ public class RuntimeTests : IDisposable
         UFRuntime.Destroy(a);
         Assert.False(a.activeSelf);
         Assert.Same(a, UFRuntime.Instantiate(hero, true));
+        Assert.True(a.activeSelf && a.transform.parent == null);
 
         GameObject used = UFRuntime.Instantiate(hero, true);
         UFRuntime.DontDestroyWhenClearObjectPool(b);

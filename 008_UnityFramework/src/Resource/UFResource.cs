@@ -194,8 +194,12 @@ namespace UnityFramework.Resource
 		/// </summary>
 		public static void DeInit()
 		{
-			// DeInit drops only the manager references and the init flag. The root GameObject, the
-			// dependency data, the object pools and the platform prefix are kept as they are.
+			// DeInit drops the manager references, the init flag and the root GameObject, which Init
+			// makes again. The dependency data, the object pools and the platform prefix are kept.
+			if (m_resRoot != null)
+			{
+				Object.Destroy(m_resRoot);
+			}
 			m_ufLoadMgr = null;
 			m_ufResourceConf = null;
 			m_ufDecompressMgr = null;
@@ -566,15 +570,15 @@ namespace UnityFramework.Resource
 		}
 
 		/// <summary>
-		/// Only a valid scene releases a reference. A scene still loading or decompressing keeps
-		/// its entry but loses all its callbacks.
+		/// Only a valid scene releases a reference. A scene still queued, loading or decompressing
+		/// keeps its entry but loses all its callbacks.
 		/// </summary>
 		public static void UnLoadScene(string url)
 		{
 			var resObj = m_ufResourcePool.GetResourceObject(UFResourceObjectType.Scene, url);
 			if (resObj != null)
 			{
-				if (resObj.Status == Status.Loading || resObj.Status == Status.Decompressing)
+				if (resObj.Status == Status.InLoadingQueue || resObj.Status == Status.Loading || resObj.Status == Status.Decompressing)
 				{
 					// 资源仍在加载中，清除所有回调
 					resObj.ClearAllCallBack();

@@ -367,9 +367,16 @@ namespace UnityFramework.Resource
                 Debug.Log("UFResourceObject::InvokeCallback");
             }
 
-            foreach (var v in m_callbackDic.Values)
+            // A callback may cancel another request of this resource, so the ids are copied first.
+            string[] keys = new string[m_callbackDic.Keys.Count];
+            m_callbackDic.Keys.CopyTo(keys, 0);
+
+            foreach (var key in keys)
             {
-                InvokeCallback(v);
+                if (m_callbackDic.ContainsKey(key))
+                {
+                    InvokeCallback(m_callbackDic[key]);
+                }
             }
 
             ClearAllCallBack();

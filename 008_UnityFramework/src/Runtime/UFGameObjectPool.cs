@@ -67,7 +67,11 @@ namespace UnityFramework.Runtime
                 unused.RemoveAt(0);
                 used.Add(pObj);
                 pObj.UseStatus = UFPoolObject.Status.Used;
-                return pObj.PObject as GameObject;
+                // Destroy deactivated it under the pool root; a reused copy comes back as a new one.
+                GameObject go = pObj.PObject as GameObject;
+                go.transform.parent = null;
+                go.SetActive(true);
+                return go;
             }
         }
 
