@@ -411,6 +411,15 @@ public class UITests : IDisposable
         Assert.Null(Engine.LastException);
     }
 
+    // A press, two drags by the step and a release on the item.
+    static void DragTwice(GameObject item, Vector2 step)
+    {
+        item.SendMessage("OnPress", true);
+        item.SendMessage("OnDrag", step);
+        item.SendMessage("OnDrag", step);
+        item.SendMessage("OnPress", false);
+    }
+
     [Fact]
     public void NGUIDragIcon_RefreshSpecificLaysOutTheLinesItShows_AndScrollsOnFromThem()
     {
@@ -430,10 +439,7 @@ public class UITests : IDisposable
         // Scrolled on, the head line (slots 0 and 1) moves below the tail with the next data.
         shown.Clear();
         GameObject item = items[0];
-        item.SendMessage("OnPress", true);
-        item.SendMessage("OnDrag", new Vector2(0, 100));
-        item.SendMessage("OnDrag", new Vector2(0, 100));
-        item.SendMessage("OnPress", false);
+        DragTwice(item, new Vector2(0, 100));
         Assert.Equal(new[] { 18, 19 }, shown.Keys.OrderBy(i => i));
         Assert.Same(items[0], shown[18]);
         Assert.Equal(-900f, items[0].transform.localPosition.y);
@@ -475,10 +481,7 @@ public class UITests : IDisposable
 
         // 4 columns, 2 visible: the end bound is 2 columns on, plus the anchor's 100 once.
         GameObject item = drag.GetObjList()[0];
-        item.SendMessage("OnPress", true);
-        item.SendMessage("OnDrag", new Vector2(-100, 0));
-        item.SendMessage("OnDrag", new Vector2(-100, 0));
-        item.SendMessage("OnPress", false);
+        DragTwice(item, new Vector2(-100, 0));
         Engine.RunFrames(60);
         Assert.InRange(cam.localPosition.x, 299.9f, 300.1f);
         Assert.Equal(1f, drag.ScrollBar.value, 3);
