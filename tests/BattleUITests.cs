@@ -4,8 +4,8 @@ using Battle;
 using UnityEngine;
 using Xunit;
 
-// 004_part (emotion label, hyperlinks, intro animations, battle hint), 005_Battle (map grid, life bar,
-// text fade, map colour) and 003_part (drag spring-back, figure parts, mouse listeners), driven through
+// The battle UI widgets (emotion label, hyperlinks, intro animations, battle hint), the battle map (map grid, life bar,
+// text fade, map colour) and the input scripts (drag spring-back, figure parts, mouse listeners), driven through
 // messages and frames as Unity and NGUI would.
 public class BattleUITests : IDisposable
 {
@@ -61,7 +61,7 @@ public class BattleUITests : IDisposable
         return label;
     }
 
-    // ---- 004_part ----
+    // ---- battle UI widgets ----
 
     [Fact]
     public void EmotionLabel_MarkerBecomesBlankAndAtlasSprite()
@@ -255,7 +255,7 @@ public class BattleUITests : IDisposable
         Assert.Equal(1f, hint.RunTime, 4);
     }
 
-    // ---- 005_Battle ----
+    // ---- battle map ----
 
     // 18 cells on a 6 x 3 grid; left slots s are cells s, right slots s are cells 17 - s.
     static MapScirpt Map(out List<MapGrid> grids)
@@ -412,7 +412,7 @@ public class BattleUITests : IDisposable
         Assert.Equal(dusk, root.mats[1].color);
     }
 
-    // ---- 003_part ----
+    // ---- input scripts ----
 
     [Fact]
     public void DragConstraint_CapsDragAndSpringsBack()

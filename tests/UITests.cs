@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityFramework.Resource;
 using Xunit;
 
-// 007_UI: MsgBox, StartUpFrame and DevFrame on the Player's startup scene; AtlasMgr and FontMgr over
+// The UI: MsgBox, StartUpFrame and DevFrame on the Player's startup scene; AtlasMgr and FontMgr over
 // JSON bundles in a temp res folder; NGUIDragIcon/NGUIDragItem, UIGridSort and SpriteNationalManager.
 public class UITests : IDisposable
 {
