@@ -1,4 +1,4 @@
-// RPC job: RPCMgr as a script uses it, against stubs/GameServer (and a raw listener to read the wire),
+// RPC: RPCMgr as a script uses it, against stubs/GameServer (and a raw listener to read the wire),
 // with the App hooks a script engine would set.
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// Job 1, the startup: the Player's scene and frames against a temp copy of res/ and a served temp copy of
+// The startup: the Player's scene and frames against a temp copy of res/ and a served temp copy of
 // stubs/UpgradeServer; a mediator on the facade records every notification in order.
 public class StartupTests : IDisposable
 {
