@@ -52,7 +52,7 @@ namespace UnityFramework.Runtime
                 //DontDestoryOnLoad not applied to all kind of game object types??
                 GameObject.DontDestroyOnLoad(newObj);
 
-                UFPoolObject pObj = UFRuntime.s_resObjPool.New(); 
+                UFPoolObject pObj = UFRuntime.s_poolObjectPool.New(); 
                 pObj.Init(instanceId, newObj);
                 pObj.UseStatus = UFPoolObject.Status.Used;
                 used.Add(pObj);
@@ -154,7 +154,7 @@ namespace UnityFramework.Runtime
                         m_pObjectDic.Remove(item.PObject.GetInstanceID());
                     }
                     item.Destroy();
-                    UFRuntime.s_resObjPool.Store(item);
+                    UFRuntime.s_poolObjectPool.Store(item);
                 }
             }
         }

@@ -15,8 +15,8 @@ namespace UnityFramework.Runtime
         /// Pool of up to 512 objects. The reset handler is passed for both of the first two hooks,
         /// so an object is also reset when it is stored, not only when it is taken.
         /// </summary>
-        internal static UnityFramework.Resource.ObjectPool<UFPoolObject> s_resObjPool =
-            new UnityFramework.Resource.ObjectPool<UFPoolObject>(512, OnResetResourceObject, OnResetResourceObject, null);
+        internal static UnityFramework.Resource.ObjectPool<UFPoolObject> s_poolObjectPool =
+            new UnityFramework.Resource.ObjectPool<UFPoolObject>(512, OnResetPoolObject, OnResetPoolObject, null);
 
         internal static UFInstanceObjectMgr UFInstanceObjectMgr
         {
@@ -33,12 +33,12 @@ namespace UnityFramework.Runtime
             get { return s_gameObjPoolMgr; }
         }
 
-        internal static void OnResetResourceObject(UFPoolObject t)
+        internal static void OnResetPoolObject(UFPoolObject t)
         {
             t.Reset();
         }
 
-        internal static void OnStoreResourceObject(UFPoolObject t)
+        internal static void OnStorePoolObject(UFPoolObject t)
         {
             t.Store();
         }
