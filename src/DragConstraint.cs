@@ -47,8 +47,8 @@ public class DragConstraint : MonoBehaviour {
         }
         // Converts the screen offset into local space and rescales it, so the piece moves from its
         // rest point, not from where it was.
-        var scale = transform.InverseTransformVector(delta) * transform.lossyScale.x;
-        transform.localPosition = m_oriPos + scale;
+        var offset = transform.InverseTransformVector(delta) * transform.lossyScale.x;
+        transform.localPosition = m_oriPos + offset;
     }
     void OnMouseDown()
     {
