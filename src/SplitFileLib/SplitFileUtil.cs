@@ -51,7 +51,7 @@ namespace SplitFileLib
                         readSize = fs.Read(bytes, 0, (int)fileSize);
                     }
                     // 分文件
-                    using (FileStream temp = File.Create(outPath + "/" + fileName + ".part" + index + ".package"))
+                    using (FileStream partFile = File.Create(outPath + "/" + fileName + ".part" + index + ".package"))
                     {
                         // 记录文件名,存储byte[]
 
@@ -65,10 +65,10 @@ namespace SplitFileLib
                         info.MD5 = GetFileHash(hashBytes);
 
                         fileDic.Add(info.fileName, info);
-                        temp.Write(bytes, 0, readSize);
+                        partFile.Write(bytes, 0, readSize);
 
-                        temp.Flush();
-                        temp.Close();
+                        partFile.Flush();
+                        partFile.Close();
                     }
 
                     // Subtracting a full chunk even after a short last read makes fileSize zero or
@@ -103,7 +103,7 @@ namespace SplitFileLib
 
             int index = 1;
             byte[] bytes = new byte[1048576];
-            using (FileStream temp = File.Create(outPath + "/" + fileName))
+            using (FileStream mergedFile = File.Create(outPath + "/" + fileName))
             {
                 // Parts are appended in index order and joining stops at the first missing number,
                 // so any parts after a gap are left out.
@@ -122,7 +122,7 @@ namespace SplitFileLib
                             if (readSize <= 0)
                                 break;
 
-                            temp.Write(bytes, 0, readSize);
+                            mergedFile.Write(bytes, 0, readSize);
                         }
 
                         fs.Close();
@@ -130,8 +130,8 @@ namespace SplitFileLib
                     index++;
                 }
 
-                temp.Flush();
-                temp.Close();
+                mergedFile.Flush();
+                mergedFile.Close();
             }
             return fileName;
         }
