@@ -20,17 +20,17 @@ namespace UnityFramework.Resource
 
         private string m_streamingAssetPath;
         private string m_upgradePath;
-        private Dictionary<string, Dictionary<string, int>> s_upgradeResDic = new Dictionary<string, Dictionary<string, int>>();
-        private Dictionary<int, string> s_folderDic = new Dictionary<int, string>();
-        private Dictionary<int, string> s_resDic = new Dictionary<int, string>();
+        private Dictionary<string, Dictionary<string, int>> m_upgradeResDic = new Dictionary<string, Dictionary<string, int>>();
+        private Dictionary<int, string> m_folderDic = new Dictionary<int, string>();
+        private Dictionary<int, string> m_resDic = new Dictionary<int, string>();
         
         public void AddFolderInfos(int[] idxs, string[] values)
         {
             for (int i = 0; i < idxs.Length; i++)
             {
-                if (!s_folderDic.ContainsKey(idxs[i]))
+                if (!m_folderDic.ContainsKey(idxs[i]))
                 {
-                    s_folderDic.Add(idxs[i], values[i]);
+                    m_folderDic.Add(idxs[i], values[i]);
                 }
             }
         }
@@ -39,9 +39,9 @@ namespace UnityFramework.Resource
         {
             for (int i = 0; i < idxs.Length; i++)
             {
-                if (!s_resDic.ContainsKey(idxs[i]))
+                if (!m_resDic.ContainsKey(idxs[i]))
                 {
-                    s_resDic.Add(idxs[i], values[i]);
+                    m_resDic.Add(idxs[i], values[i]);
                 }
             }
         }
@@ -83,7 +83,7 @@ namespace UnityFramework.Resource
 
         public void InitUpgradeResDic(Dictionary<string, Dictionary<string, int>> dic)
         {
-            s_upgradeResDic = dic;
+            m_upgradeResDic = dic;
         }
 
         public void InitResPathInfo(string streamingAssetPath, string upgradePath)
@@ -97,9 +97,9 @@ namespace UnityFramework.Resource
             string folder = GetFolder(folderIdx);
             string resName = GetRes(resIdx);
 
-            if (s_upgradeResDic.ContainsKey(folder))
+            if (m_upgradeResDic.ContainsKey(folder))
             {
-                Dictionary<string, int> d = s_upgradeResDic[folder];
+                Dictionary<string, int> d = m_upgradeResDic[folder];
                 if (d.ContainsKey(resName))
                 {
                     return m_upgradePath + folder + resName;
@@ -110,18 +110,18 @@ namespace UnityFramework.Resource
 
         public string GetFolder(int idx)
         {
-            if (s_folderDic.ContainsKey(idx))
+            if (m_folderDic.ContainsKey(idx))
             {
-                return s_folderDic[idx];
+                return m_folderDic[idx];
             }
             return string.Empty;
         }
 
         public string GetRes(int idx)
         {
-            if (s_resDic.ContainsKey(idx))
+            if (m_resDic.ContainsKey(idx))
             {
-                return s_resDic[idx];
+                return m_resDic[idx];
             }
             return string.Empty;
         }
