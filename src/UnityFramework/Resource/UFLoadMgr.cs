@@ -44,16 +44,16 @@ namespace UnityFramework.Resource
 			if (m_taskDic.ContainsKey(resObj.ResName))
 				return;
 			
-			UFLoaderTask uflTask = UFResource.s_loadTaskPool.New();
+			UFLoaderTask task = UFResource.s_loadTaskPool.New();
 
-			uflTask.Init(resObj, UFResource.UFResRootScript, url, this, onDownloading, onFailed, unCompressdBundle);
+			task.Init(resObj, UFResource.UFResRootScript, url, this, onDownloading, onFailed, unCompressdBundle);
 			
-			m_waitList.Add(uflTask);
+			m_waitList.Add(task);
 
             // The status is set before the task is recorded, so the object is reported as queued
             // even before Update starts it.
             resObj.Status = Status.InLoadingQueue;
-			m_taskDic.Add(resObj.ResName, uflTask);
+			m_taskDic.Add(resObj.ResName, task);
 		}
 		/// <summary>
 		/// 追加回调
@@ -64,9 +64,9 @@ namespace UnityFramework.Resource
 		internal void AddCallback(string resName, System.Delegate onFailed, System.Delegate onDownloading) {
 			if (!m_taskDic.ContainsKey(resName))
 				return;
-			UFLoaderTask uflt = m_taskDic[resName];
-			uflt.AddOnDownloadingCallback(onDownloading);
-			uflt.AddOnFailedCallback(onFailed);
+			UFLoaderTask task = m_taskDic[resName];
+			task.AddOnDownloadingCallback(onDownloading);
+			task.AddOnFailedCallback(onFailed);
 		}
 
 		/// <summary>
