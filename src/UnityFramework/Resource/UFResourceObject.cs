@@ -161,11 +161,11 @@ namespace UnityFramework.Resource
             // is split at the last slash into a folder path (slash kept) and a bundle name, which
             // key the dependency lookup.
             int pos = m_resName.IndexOf(UFResource.PlatformString);
-            string tmp = m_resName.Substring(pos + UFResource.PlatformString.Length);
-            pos = tmp.LastIndexOf("/");
+            string relativePath = m_resName.Substring(pos + UFResource.PlatformString.Length);
+            pos = relativePath.LastIndexOf("/");
 
-            string folderPath = tmp.Substring(0, pos + 1);
-            string abName = tmp.Substring(pos + 1);
+            string folderPath = relativePath.Substring(0, pos + 1);
+            string abName = relativePath.Substring(pos + 1);
 
             m_depedencyData = UFResource.UFDepedencyDataMgr.GetDepedencyData(folderPath, abName);
         }
