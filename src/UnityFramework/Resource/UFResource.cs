@@ -292,9 +292,7 @@ namespace UnityFramework.Resource
 						return requestID;
 					}
 
-					requestID = m_ufResourcePool.AddCallbackToResourceObject(existingResObj, callback);
-
-					return requestID;
+					return m_ufResourcePool.AddCallbackToResourceObject(existingResObj, callback);
 				}
 
 				// 资源正在加载或解压中
