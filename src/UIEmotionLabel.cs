@@ -56,10 +56,10 @@ public class UIEmotionLabel : UILabel
         lastScale = 1;
         lastIndex = 0;
 
-        string texting = text;
+        string labelText = text;
 
         // 裁剪并摆放表情
-        CutAndShowEmotionLabel(texting, 0);
+        CutAndShowEmotionLabel(labelText, 0);
         // Writes back the text without markers and with padding; the sprites were placed against
         // this same text.
         text = m_newEmotionText;
@@ -87,10 +87,10 @@ public class UIEmotionLabel : UILabel
             m_spriteList.Add(data);
 
             // The text up to and including the closing #, which is handed on to layout.
-            string tramString = str.Substring(0, data.end_index);
+            string headText = str.Substring(0, data.end_index);
             string append = str.Substring(data.end_index);
 
-            GenEmotionLabel(data, tramString);
+            GenEmotionLabel(data, headText);
 
             // GenBlankString has already set m_newEmotionText to the padded prefix, so the rest of
             // the text is appended after it.
@@ -114,12 +114,12 @@ public class UIEmotionLabel : UILabel
 
 
 
-    private void GenEmotionLabel(EmotionData emoData, string tramString)
+    private void GenEmotionLabel(EmotionData emoData, string headText)
         {
         float width = 32, height = 32;
         var go = CreateEmotionSprite(emoData, out width, out height);
 
-        Vector3 position = CalcuEmotionSpritePosition(tramString, emoData.start_index, width, height);
+        Vector3 position = CalcuEmotionSpritePosition(headText, emoData.start_index, width, height);
 
         PlaceEmotionSprite(go, position);
 
