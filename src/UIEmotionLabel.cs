@@ -180,9 +180,7 @@ public class UIEmotionLabel : UILabel
     private Vector3 CalcuEmotionSpritePosition(string str, int startIndex, float spriteWidth, float spriteHeight)
         {
         // 生成并摆放空白字符
-        Vector3 position =  GenBlankString(str, startIndex, spriteWidth, spriteHeight);
-
-        return position;
+        return GenBlankString(str, startIndex, spriteWidth, spriteHeight);
         }
 
     /// <summary>
@@ -376,8 +374,7 @@ public class UIEmotionLabel : UILabel
     /// </summary>
     private int CaculateBlankNeed(float spriteWidth)
         {
-        int blankNeed = Mathf.CeilToInt(spriteWidth / 5);
-        return blankNeed;
+        return Mathf.CeilToInt(spriteWidth / 5);
         }
     /// <summary>
     /// 生成指定个数的空白字符
