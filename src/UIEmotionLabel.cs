@@ -521,7 +521,7 @@ public class UIEmotionLabel : UILabel
         for (int i = m_spriteList.Count - 1; i >= 0; i--)
             {
             // 当游戏物体在确实不为 NULL 的时，才 销毁
-            if ((bool)m_spriteList[i].go)
+            if (m_spriteList[i].go)
                 {
                 Destroy(m_spriteList[i].go);
                 }
