@@ -37,12 +37,12 @@ public class UIAnimationAlpha : UIAnimationBase
         var value = Curve.Evaluate(t);
         // Blends From into To by the curve value; with value 0.25, From.x 0 and To.x 1, alpha
         // becomes 0.25.
-        var pos = From * (1 - value) + To * value;
+        var alpha = From * (1 - value) + To * value;
 
         if (Type == ObjectType.UIWidget)
             {
             UIWidget tmp = m_object as UIWidget;
-            tmp.alpha = pos.x;
+            tmp.alpha = alpha.x;
 
             }
         }

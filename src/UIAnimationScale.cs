@@ -22,9 +22,9 @@ public class UIAnimationScale : UIAnimationBase
         var t = EvaluteT();
         var value = Curve.Evaluate(t);
 
-        var pos = From * (1 - value) + To * value;
+        var scale = From * (1 - value) + To * value;
 
-        transform.localScale = pos;
+        transform.localScale = scale;
         }
 
     }
