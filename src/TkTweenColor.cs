@@ -35,9 +35,9 @@ public class TkTweenColor : MonoBehaviour
 
 		// Alpha runs linearly from From to To. With Delay 1, TimeLen 2, From 1 and To 0, at 2
 		// seconds elapsed the alpha is 0.5.
-		float mag 	= this.From + (this.To - this.From) * Mathf.Clamp01((this.ElapseTimeLen - this.Delay) / this.TimeLen);
+		float alpha 	= this.From + (this.To - this.From) * Mathf.Clamp01((this.ElapseTimeLen - this.Delay) / this.TimeLen);
 
-		tk2dText.color = new Color(1, 1, 1, mag);
+		tk2dText.color = new Color(1, 1, 1, alpha);
 		tk2dText.Commit();
 	}
 }
