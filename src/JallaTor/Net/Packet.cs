@@ -18,12 +18,12 @@ namespace JallaTor.Net
 		{
 			pos = 0;
 			size = 0;
-			buffer = new byte[256];
+			buffer = new byte[NetDef.PACKET_DEFAULT_LEN];
 		}
 
 		public Packet(int length)
 		{
-            SysUtil.Assert(length <= 1048576, "init len is larger than max length: " + 1048576);
+            SysUtil.Assert(length <= NetDef.PACKET_MAX_LEN, "init len is larger than max length: " + NetDef.PACKET_MAX_LEN);
 			pos = 0;
 			size = 0;
 			buffer = new byte[length];
@@ -42,7 +42,7 @@ namespace JallaTor.Net
 		
 		public Packet(byte[] bytes)
 		{
-            SysUtil.Assert(bytes.Length <= 1048576, "byte array is larger than max length: " + 1048576);
+            SysUtil.Assert(bytes.Length <= NetDef.PACKET_MAX_LEN, "byte array is larger than max length: " + NetDef.PACKET_MAX_LEN);
 			pos = 0;
 			buffer = new byte[bytes.Length];
 			System.Array.Copy(bytes, buffer, bytes.Length);
@@ -51,7 +51,7 @@ namespace JallaTor.Net
 		
 		public Packet(byte[] bytes, int length)
 		{
-            SysUtil.Assert(length <= 1048576, "byte data is larger than max length: " + 1048576);
+            SysUtil.Assert(length <= NetDef.PACKET_MAX_LEN, "byte data is larger than max length: " + NetDef.PACKET_MAX_LEN);
 			pos = 0;
 			buffer = new byte[length];
 			System.Array.Copy(bytes, buffer, length);
@@ -60,7 +60,7 @@ namespace JallaTor.Net
 		
 		public Packet(byte[] bytes, int index, int length)
 		{
-            SysUtil.Assert(length <= 1048576, "byte data is larger than max length: " + 1048576);
+            SysUtil.Assert(length <= NetDef.PACKET_MAX_LEN, "byte data is larger than max length: " + NetDef.PACKET_MAX_LEN);
             SysUtil.Assert(index >= 0, "index is less than zero");
 			pos = 0;
 			buffer = new byte[length];
@@ -294,9 +294,9 @@ namespace JallaTor.Net
 			if (Capability - Position >= increament) return;
 			
 			int newSize = Position + increament;
-            SysUtil.Assert(newSize <= 1048576, "required buffer is too long to pck max length: " + 1048576);
+            SysUtil.Assert(newSize <= NetDef.PACKET_MAX_LEN, "required buffer is too long to pck max length: " + NetDef.PACKET_MAX_LEN);
 			int allocateSize = newSize > Capability * 2 ? newSize : Capability * 2;
-            allocateSize = allocateSize > 1048576 ? 1048576 : allocateSize;
+            allocateSize = allocateSize > NetDef.PACKET_MAX_LEN ? NetDef.PACKET_MAX_LEN : allocateSize;
 			byte[] newBuf = new byte[allocateSize];
 			System.Array.Copy(buffer, newBuf, size);
 			buffer = newBuf;

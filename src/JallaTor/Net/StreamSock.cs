@@ -183,11 +183,11 @@ namespace JallaTor.Net
         int _recvSize = 0;
         int _sendSize = 0;
 
-        byte[] _recvBuffer = new byte[1048576];
-        byte[] _sendBuffer = new byte[1048576];
+        byte[] _recvBuffer = new byte[NetDef.PACKET_MAX_LEN];
+        byte[] _sendBuffer = new byte[NetDef.PACKET_MAX_LEN];
 
         int _lastSendSize = 0;
-        byte[] _lastSendBuffer = new byte[1048576];
+        byte[] _lastSendBuffer = new byte[NetDef.PACKET_MAX_LEN];
 
         Queue<Packet> _sendQueue = new Queue<Packet>();
 
@@ -214,7 +214,7 @@ namespace JallaTor.Net
 
                 int packLen = BitConverter.ToInt32(_recvBuffer, 0);
 
-                SysUtil.Assert(packLen > 0 && packLen <= 1048576, "invalid len in recv pack");
+                SysUtil.Assert(packLen > 0 && packLen <= NetDef.PACKET_MAX_LEN, "invalid len in recv pack");
 
                 if (packLen < 5 || packLen > _recvBuffer.Length)
                 {
