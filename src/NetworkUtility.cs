@@ -12,8 +12,7 @@ public class NetworkUtility
     {
         if(Application.platform == RuntimePlatform.IPhonePlayer) 
         {
-            string mIPv6 = getIPv6(mHost, mPort);
-            return  mIPv6;
+            return getIPv6(mHost, mPort);
         }
         else
             return mHost + "&&ipv4";
