@@ -52,14 +52,14 @@ namespace JallaTor.Common
                     gmStr = gmStr.Remove(gmStr.Length - 1);
                     gmStrRecord = gmStr;
 
-                    string txt1 = gmStr.Substring(gmStr.IndexOf(" ") + 1);
-                    Logger.LogMsg("gm: " + txt1);
+                    string gmCmd = gmStr.Substring(gmStr.IndexOf(" ") + 1);
+                    Logger.LogMsg("gm: " + gmCmd);
                     
                     JallaTor.Net.Packet packet = new JallaTor.Net.Packet();
 
                     packet.PutShort(0);
                     packet.PutInt(JallaTor.Net.RPCMgr.Get().GetRandCode ());
-                    packet.PutString(txt1);
+                    packet.PutString(gmCmd);
                     
                     JallaTor.Net.RPCMgr.Get().CallServer(packet);
                 }

@@ -113,11 +113,11 @@ namespace JallaTor.Data
                 }
             }
 
-            int tempId = (Int32)jsonObj["lastLogin"];
+            int lastLoginId = (Int32)jsonObj["lastLogin"];
 
-            if (tempId >= 0)
+            if (lastLoginId >= 0)
             {
-                m_lastServerInfo = GetServer(tempId);
+                m_lastServerInfo = GetServer(lastLoginId);
                 if (m_lastServerInfo == null)
                     m_lastServerInfo = m_sList[m_sList.Count - 1];
             }

@@ -101,8 +101,8 @@ namespace JallaTor.Net
 			}
 			else if (type.IsSubclassOf(typeof(Wrapper)))
 			{
-				Wrapper val2 = val as Wrapper;
-				val2.Encode(pack);
+				Wrapper wrapper = val as Wrapper;
+				wrapper.Encode(pack);
 			}
 			else if (type.IsArray)
 			{				
