@@ -113,34 +113,34 @@ namespace JallaTor.Common
                         string fileid = fileName.Substring(0, fileName.IndexOf('.'));
                         string fileidList = fileid + "List";
 
-                        Type EngineConfigType = null;
-                        Type EngineConfListType = null;
+                        Type confListType = null;
+                        Type confType = null;
                         if(UnityEngine.Application.platform == RuntimePlatform.Android || App.DebugAndroidAssets)
                         {
                             if(App.Instance.LoadedDllDic.ContainsKey("config"))
                             {
-                                EngineConfigType = App.Instance.LoadedDllDic["config"].GetType(fileidList);
-                                EngineConfListType = App.Instance.LoadedDllDic["config"].GetType(fileid);
+                                confListType = App.Instance.LoadedDllDic["config"].GetType(fileidList);
+                                confType = App.Instance.LoadedDllDic["config"].GetType(fileid);
                             }
                             else
                             {
-                                EngineConfigType = App.Instance.ConfigAssembly.GetType(fileidList);
-                                EngineConfListType = App.Instance.ConfigAssembly.GetType(fileid);
+                                confListType = App.Instance.ConfigAssembly.GetType(fileidList);
+                                confType = App.Instance.ConfigAssembly.GetType(fileid);
                             }
                         }
                         else 
                         {
-                            EngineConfigType = App.Instance.ConfigAssembly.GetType(fileidList);
-                            EngineConfListType = App.Instance.ConfigAssembly.GetType(fileid);
+                            confListType = App.Instance.ConfigAssembly.GetType(fileidList);
+                            confType = App.Instance.ConfigAssembly.GetType(fileid);
                         }
 
-                        FieldInfo fieldInfo_arr = EngineConfListType.GetField("arr",
+                        FieldInfo fieldInfo_arr = confType.GetField("arr",
                             BindingFlags.NonPublic | BindingFlags.Static);
-                        FieldInfo fieldInfo_dic = EngineConfListType.GetField("dic",
+                        FieldInfo fieldInfo_dic = confType.GetField("dic",
                             BindingFlags.NonPublic | BindingFlags.Static);
 
-                        fieldInfo_arr.SetValue(null, EngineConfigType.GetField("List").GetValue(obj));
-                        EngineConfListType.GetMethod("PostInitDic",
+                        fieldInfo_arr.SetValue(null, confListType.GetField("List").GetValue(obj));
+                        confType.GetMethod("PostInitDic",
                            BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { });
                         ConfFact.OnConfLoaded();
                     };
