@@ -30,10 +30,10 @@ namespace JallaTor.Data
         /// </summary>
         public void SaveLastServer(int serverID)
         {
-            URLInfo.SaveLastServer(serverID);
+            ListInfo.SaveLastServer(serverID);
         }      
 
-        ServerListInfo URLInfo
+        ServerListInfo ListInfo
         {
             get
             {
