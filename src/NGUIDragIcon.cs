@@ -438,18 +438,18 @@ public class NGUIDragIcon : MonoBehaviour
 
         // Visible share of the list; with zero items this is a float division by zero and gives
         // infinity.
-        float tmpSize = (float)(MaxLine * MaxRow) / (float)m_IconCount;
+        float barSize = (float)(MaxLine * MaxRow) / (float)m_IconCount;
 
-        float denominator, molecular;
+        float denominator, scrollValue;
         // When the list fits on screen, a negative EndCamOffset shrinks the bar by that offset
         // over one screen length along the scroll axis.
-        if (tmpSize > 1 && EndCamOffset < 0)
+        if (barSize > 1 && EndCamOffset < 0)
         {
-            float denominators = MoveDir == Movement.Vertical ? CellHeight * MaxLine : CellWidth * MaxRow;
+            float viewLength = MoveDir == Movement.Vertical ? CellHeight * MaxLine : CellWidth * MaxRow;
 
-            tmpSize = (denominators + EndCamOffset) / denominators;
+            barSize = (viewLength + EndCamOffset) / viewLength;
         }
-        ScrollBar.barSize = tmpSize;
+        ScrollBar.barSize = barSize;
 
         //计算及刷新slider的值
         if (MoveDir == Movement.Vertical)
@@ -457,15 +457,15 @@ public class NGUIDragIcon : MonoBehaviour
             denominator = GetCamAdjustPos(1).y - GetCamAdjustPos(0).y;
             // The value is 0 at the start bound and 1 at the end bound; when the two bounds match
             // it stays 0 instead of dividing by zero.
-            molecular = denominator == 0 ? 0 : (UICam.transform.localPosition.y - GetCamAdjustPos(0).y) / (GetCamAdjustPos(1).y - GetCamAdjustPos(0).y);
+            scrollValue = denominator == 0 ? 0 : (UICam.transform.localPosition.y - GetCamAdjustPos(0).y) / (GetCamAdjustPos(1).y - GetCamAdjustPos(0).y);
 
-            ScrollBar.value = molecular;
+            ScrollBar.value = scrollValue;
         }
         else
         {
             denominator = GetCamAdjustPos(1).x - GetCamAdjustPos(0).x;
-            molecular = denominator == 0 ? 0 : (UICam.transform.localPosition.x - GetCamAdjustPos(0).x) / (GetCamAdjustPos(1).x - GetCamAdjustPos(0).x);
-            ScrollBar.value = molecular;
+            scrollValue = denominator == 0 ? 0 : (UICam.transform.localPosition.x - GetCamAdjustPos(0).x) / (GetCamAdjustPos(1).x - GetCamAdjustPos(0).x);
+            ScrollBar.value = scrollValue;
         }
     }
     //直接行走offset
