@@ -34,8 +34,8 @@ public class NGUIDragIcon : MonoBehaviour
     public GameObject TargetObj;
     public UIScrollBar ScrollBar;
     public bool PopItem;
-    Queue<GameObject> m_ObjStack = new Queue<GameObject>();
-    Queue<int> m_IdxStack = new Queue<int>();
+    Queue<GameObject> m_ObjQueue = new Queue<GameObject>();
+    Queue<int> m_IdxQueue = new Queue<int>();
     private UIRoot m_Root;
     private List<GameObject> m_ObjList = new List<GameObject>();
     private int m_IconCount;
@@ -664,8 +664,8 @@ public class NGUIDragIcon : MonoBehaviour
         int indexCount = (MoveDir == Movement.Vertical ? MaxRow : MaxLine) * rowCount;
 
         m_dataIdx2GoDic.Clear();
-        m_ObjStack.Clear();
-        m_IdxStack.Clear();
+        m_ObjQueue.Clear();
+        m_IdxQueue.Clear();
         for (int i = 0; i < indexCount; i++)
         {
             // With PopItem, items stay hidden and are queued so Update shows one every 0.1 s.
@@ -750,8 +750,8 @@ public class NGUIDragIcon : MonoBehaviour
                 tempV3.y = -1 * CellHeight * (curLine - 1);
 
                 m_dataIdx2GoDic.Clear();
-                m_ObjStack.Clear();
-                m_IdxStack.Clear();
+                m_ObjQueue.Clear();
+                m_IdxQueue.Clear();
                 // Touches exactly MaxLine + 1 lines of slots, the whole pool in vertical mode; slots
                 // past the last item are hidden.
                 for (int i = 0; i != rowCount + MaxRow; ++i)
@@ -806,8 +806,8 @@ public class NGUIDragIcon : MonoBehaviour
         // restarts at slot 0.
         int indexCount = (MaxLine + 1) * MaxRow;
         m_dataIdx2GoDic.Clear();
-        m_ObjStack.Clear();
-        m_IdxStack.Clear();
+        m_ObjQueue.Clear();
+        m_IdxQueue.Clear();
         for (int i = 0; i < indexCount; i++)
         {
             m_ObjList[i].SetActive(true);
@@ -868,22 +868,22 @@ public class NGUIDragIcon : MonoBehaviour
 
     void Enqueue(GameObject obj, int idx)
     {
-        m_ObjStack.Enqueue(obj);
-        m_IdxStack.Enqueue(idx);
+        m_ObjQueue.Enqueue(obj);
+        m_IdxQueue.Enqueue(idx);
     }
 
     float m_dequeueTimeLen = 0f;
     void Dequeue()
     {
-        if (m_IdxStack.Count > 0)
+        if (m_IdxQueue.Count > 0)
         {
             m_dequeueTimeLen += Time.deltaTime;
             // Shows at most one queued item per 0.1 s, so the items pop in one by one.
             if (m_dequeueTimeLen > 0.1)
             {
                 m_dequeueTimeLen = 0;
-                GameObject obj = m_ObjStack.Dequeue();
-                int idx = m_IdxStack.Dequeue();
+                GameObject obj = m_ObjQueue.Dequeue();
+                int idx = m_IdxQueue.Dequeue();
                 obj.SetActive(true);
                 if (RefreshIconCallback != null)
                     RefreshIconCallback(obj, idx);
