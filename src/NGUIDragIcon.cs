@@ -289,14 +289,14 @@ public class NGUIDragIcon : MonoBehaviour
                 }
                 for(int j=0; j< MaxLineOrRow; ++j)
                 {
-                    Vector3 trans = m_ObjList[m_ObjListHeadIdx].transform.localPosition;
+                    Vector3 slotPos = m_ObjList[m_ObjListHeadIdx].transform.localPosition;
                     // The moved line jumps by (visible lines + 1) cells, the pool's full span,
                     // which puts it just after the current tail line.
                     if (MoveDir == Movement.Vertical)
-                        trans.y += CellHeightOrWidth * (MaxRowOrLine + 1) * -1;
+                        slotPos.y += CellHeightOrWidth * (MaxRowOrLine + 1) * -1;
                     else
-                        trans.x += CellHeightOrWidth * (MaxRowOrLine + 1);
-                    m_ObjList[m_ObjListHeadIdx].transform.localPosition = trans;
+                        slotPos.x += CellHeightOrWidth * (MaxRowOrLine + 1);
+                    m_ObjList[m_ObjListHeadIdx].transform.localPosition = slotPos;
                     m_ObjListHeadIdx++;
                     if (m_ObjListHeadIdx > m_ObjList.Count - 1)
                         m_ObjListHeadIdx = 0;
@@ -360,12 +360,12 @@ public class NGUIDragIcon : MonoBehaviour
 
                 for (int j = 0; j < MaxLineOrRow; ++j)
                 {
-                    Vector3 trans = m_ObjList[m_ObjListTailIdx].transform.localPosition;
+                    Vector3 slotPos = m_ObjList[m_ObjListTailIdx].transform.localPosition;
                     if (MoveDir == Movement.Vertical)
-                        trans.y += CellHeightOrWidth * (MaxRowOrLine + 1);
+                        slotPos.y += CellHeightOrWidth * (MaxRowOrLine + 1);
                     else
-                        trans.x += CellHeightOrWidth * (MaxRowOrLine + 1) * -1;
-                    m_ObjList[m_ObjListTailIdx].transform.localPosition = trans;
+                        slotPos.x += CellHeightOrWidth * (MaxRowOrLine + 1) * -1;
+                    m_ObjList[m_ObjListTailIdx].transform.localPosition = slotPos;
                     m_ObjListTailIdx--;
                     if (m_ObjListTailIdx < 0)
                         m_ObjListTailIdx = m_ObjList.Count - 1;
@@ -544,7 +544,7 @@ public class NGUIDragIcon : MonoBehaviour
         cor = null;
     }
 
-    public void Init(GameObject tempIcon)
+    public void Init(GameObject iconPrefab)
     {
         if (TargetObj == null)
         {
@@ -571,20 +571,20 @@ public class NGUIDragIcon : MonoBehaviour
         int indexCount = (MoveDir == Movement.Vertical ? MaxRow : MaxLine) * rowCount;
         for (int i = 0; i < indexCount; i++)
         {
-            Vector3 posist = CalculatePos(i);
+            Vector3 position = CalculatePos(i);
 
-            GameObject tmpIcon = Instantiate(tempIcon) as GameObject;
-            tmpIcon.transform.parent = TargetObj.transform;
-            tmpIcon.transform.localScale = Vector3.one;
-            tmpIcon.transform.localPosition = posist;
-            tmpIcon.name = i.ToString("d4");
-            tmpIcon.SetActive(true);
-            m_ObjList.Add(tmpIcon);
-            AnimItem(tmpIcon, i);
+            GameObject icon = Instantiate(iconPrefab) as GameObject;
+            icon.transform.parent = TargetObj.transform;
+            icon.transform.localScale = Vector3.one;
+            icon.transform.localPosition = position;
+            icon.name = i.ToString("d4");
+            icon.SetActive(true);
+            m_ObjList.Add(icon);
+            AnimItem(icon, i);
 
-            NGUIDragItem item = tmpIcon.GetComponent<NGUIDragItem>();
+            NGUIDragItem item = icon.GetComponent<NGUIDragItem>();
             if (item == null)   
-                item = tmpIcon.AddComponent<NGUIDragItem>();
+                item = icon.AddComponent<NGUIDragItem>();
             item.m_DragEffect = transform;
         }
 
@@ -615,9 +615,9 @@ public class NGUIDragIcon : MonoBehaviour
         }
     }
 
-    public void RefreshCurrentView(GameObject qwe, int idx)
+    public void RefreshCurrentView(GameObject icon, int idx)
     {
-        RefreshIconCallback(qwe, idx);
+        RefreshIconCallback(icon, idx);
     }
 
     private void AnimItem(GameObject obj, int i)
@@ -670,8 +670,8 @@ public class NGUIDragIcon : MonoBehaviour
         {
             // With PopItem, items stay hidden and are queued so Update shows one every 0.1 s.
             m_ObjList[i].SetActive(PopItem == true ? false : true);
-            Vector3 posist = CalculatePos(i);
-            m_ObjList[i].transform.localPosition = posist;
+            Vector3 position = CalculatePos(i);
+            m_ObjList[i].transform.localPosition = position;
 
             if (m_IconCount > i && RefreshIconCallback != null)
             {
@@ -720,7 +720,7 @@ public class NGUIDragIcon : MonoBehaviour
             specified = 1 == tmp ? specified : 0 == tmp ? specified - (MaxRow - 1) : specified - (tmp - 1);
         }
 
-            int rowCount = MaxLine * MaxRow;
+            int visibleCount = MaxLine * MaxRow;
             int curLine = Mathf.CeilToInt(specified / (float)MaxRow);
             int lineCount = Mathf.CeilToInt(iconCount / (float)MaxRow);
 
@@ -746,25 +746,25 @@ public class NGUIDragIcon : MonoBehaviour
                     UICam.transform.localPosition = pos;
                 }
 
-                Vector3 tempV3 = m_ObjList[0].transform.localPosition;
-                tempV3.y = -1 * CellHeight * (curLine - 1);
+                Vector3 slotPos = m_ObjList[0].transform.localPosition;
+                slotPos.y = -1 * CellHeight * (curLine - 1);
 
                 m_dataIdx2GoDic.Clear();
                 m_ObjQueue.Clear();
                 m_IdxQueue.Clear();
                 // Touches exactly MaxLine + 1 lines of slots, the whole pool in vertical mode; slots
                 // past the last item are hidden.
-                for (int i = 0; i != rowCount + MaxRow; ++i)
+                for (int i = 0; i != visibleCount + MaxRow; ++i)
                 {
-                    tempV3.x = m_ObjList[i % MaxRow].transform.localPosition.x;
+                    slotPos.x = m_ObjList[i % MaxRow].transform.localPosition.x;
                     int dataIdx = (curLine - 1) * MaxRow + i;
 
                     m_ObjList[i].SetActive(dataIdx < iconCount);
-                    Debug.LogError(tempV3.y);
-                    m_ObjList[i].transform.localPosition = tempV3;
+                    Debug.LogError(slotPos.y);
+                    m_ObjList[i].transform.localPosition = slotPos;
                     if (0 == (i + 1) % MaxRow)
                     {
-                        tempV3.y = tempV3.y + (-1 * CellHeight);
+                        slotPos.y = slotPos.y + (-1 * CellHeight);
                     }
 
                     if (dataIdx >= iconCount)
@@ -811,12 +811,12 @@ public class NGUIDragIcon : MonoBehaviour
         for (int i = 0; i < indexCount; i++)
         {
             m_ObjList[i].SetActive(true);
-            Vector3 posist = Vector3.zero;
+            Vector3 position = Vector3.zero;
 
-            posist.x = (m_IconListHeadIdx + i) % MaxRow * CellWidth;
-            posist.y = (m_IconListHeadIdx + i) / MaxRow * CellHeight * -1;
+            position.x = (m_IconListHeadIdx + i) % MaxRow * CellWidth;
+            position.y = (m_IconListHeadIdx + i) / MaxRow * CellHeight * -1;
 
-            m_ObjList[i].transform.localPosition = posist;
+            m_ObjList[i].transform.localPosition = position;
 
             if (m_IconCount > m_IconListHeadIdx + i)
             {
@@ -841,18 +841,18 @@ public class NGUIDragIcon : MonoBehaviour
     //计算位置
     Vector3 CalculatePos(int idx)
     {
-        Vector3 posist = Vector3.zero;
+        Vector3 position = Vector3.zero;
         if (MoveDir == Movement.Horizontal)
         {
-            posist.x = idx / MaxLine * CellWidth;
-            posist.y = idx % MaxLine * CellHeight * -1;
+            position.x = idx / MaxLine * CellWidth;
+            position.y = idx % MaxLine * CellHeight * -1;
         }
         else
         {
-            posist.x = idx % MaxRow * CellWidth;
-            posist.y = idx / MaxRow * CellHeight * -1;
+            position.x = idx % MaxRow * CellWidth;
+            position.y = idx / MaxRow * CellHeight * -1;
         }
-        return posist;
+        return position;
     }
 
     //置换vec2的x，y
@@ -895,7 +895,7 @@ public class NGUIDragIcon : MonoBehaviour
     {
         if(Test)
         {
-            RefreshIconCallback = func;
+            RefreshIconCallback = RefreshTestIcon;
             this.m_IconCount = 15;
             NGUITools.SetLayer(ItemIcon, 26);
             Init(ItemIcon);
@@ -903,7 +903,7 @@ public class NGUIDragIcon : MonoBehaviour
             Refresh(m_IconCount);
         }
     }
-    void func(GameObject Obj, int index)
+    void RefreshTestIcon(GameObject icon, int index)
     {
 
     }
