@@ -681,8 +681,7 @@ public class NGUIDragIcon : MonoBehaviour
                 {
                     RefreshIconCallback(m_ObjList[i], i);
                     m_dataIdx2GoDic.Add(i, m_ObjList[i]);
-                    GameObject qwe = m_ObjList[i];
-                    AnimItem(qwe, i);
+                    AnimItem(m_ObjList[i], i);
                 }
             }
         }
