@@ -28,7 +28,7 @@ public class NGUIDragIcon : MonoBehaviour
     public bool UsingAnim = true;
     public static Action<NGUIDragIcon, GameObject, int>  OnAnimItem;
     public float AnimTime = 0.3f;//动画总时间
-    public int animType = (int)0;
+    public int animType = 0;
     public float animSpeed = 1f;
 
     public GameObject TargetObj;
