@@ -14,7 +14,7 @@ public class AtlasMgr
 	private static AtlasMgr s_instance;
 
     // 已经加载的图集字典
-    Dictionary<string, UIAtlas> m_atlastDic = new Dictionary<string, UIAtlas>();
+    Dictionary<string, UIAtlas> m_atlasDic = new Dictionary<string, UIAtlas>();
     // 已经加载图集的引用数
     Dictionary<string, int> m_atlasRefCount = new Dictionary<string, int>();
 
@@ -104,9 +104,9 @@ public class AtlasMgr
         {
             return m_localizationAtlas;
         }
-        else if (m_atlastDic.ContainsKey(atlasName))
+        else if (m_atlasDic.ContainsKey(atlasName))
         {
-            return m_atlastDic[atlasName];
+            return m_atlasDic[atlasName];
         }
 
         return null;
@@ -186,7 +186,7 @@ public class AtlasMgr
                 continue;
             }
 
-            if (!m_atlastDic.ContainsKey(atlasName))
+            if (!m_atlasDic.ContainsKey(atlasName))
             {
                 Logger.LogError("Missing atlas : " + atlasName + ",please check AtlasRoot.bundle!!!");
                 continue;
@@ -212,12 +212,12 @@ public class AtlasMgr
                 continue;
             }
 
-            if (!m_atlastDic.ContainsKey(atlasName))
+            if (!m_atlasDic.ContainsKey(atlasName))
             {
                 Logger.LogError("Missing atlas : " + atlasName + ",please check AtlasRoot.bundle!!!");
                 continue;
             }
-            UIAtlas atlas = m_atlastDic[atlasName];
+            UIAtlas atlas = m_atlasDic[atlasName];
 
             // The count is raised once per listed atlas even before its textures arrive, so
             // unloading during load stays balanced.
@@ -287,7 +287,7 @@ public class AtlasMgr
                 continue;
             }
 
-            if (!m_atlastDic.ContainsKey(atlasName))
+            if (!m_atlasDic.ContainsKey(atlasName))
             {
                 Logger.LogError("Missing atlas : " + atlasName + ",please check AtlasRoot.bundle!!!");
                 continue;
@@ -389,9 +389,9 @@ public class AtlasMgr
     {
         // Both textures are released, then unbound from the material so that the freed textures
         // stop being referenced. The next load rebinds them.
-        if (!m_atlastDic.ContainsKey(atlasName))
+        if (!m_atlasDic.ContainsKey(atlasName))
             return;
-        UIAtlas atlas = m_atlastDic[atlasName];
+        UIAtlas atlas = m_atlasDic[atlasName];
         if (atlas.spriteMaterial == null)
             return;
 
@@ -423,7 +423,7 @@ public class AtlasMgr
                 UIAtlas atlas = atlasRoot.AtlasList[count];
                 // Atlas names must be unique in AtlasRoot, because Add throws on duplicates. Every
                 // known atlas starts with zero references.
-                m_atlastDic.Add(atlas.name, atlas);
+                m_atlasDic.Add(atlas.name, atlas);
                 m_atlasRefCount.Add(atlas.name, 0);
             }
 
