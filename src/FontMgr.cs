@@ -61,9 +61,9 @@ public class FontMgr
         return null;
     }
 
-    public void SetFontScrolling(UILabel label, bool flag)
+    public void SetFontScrolling(UILabel label, bool scrolling)
     {
-        if (flag)
+        if (scrolling)
         {
             var name = label.ambigiousFont.name;
             // Fonts without a scrolling material keep whatever material the label already had.
@@ -79,7 +79,7 @@ public class FontMgr
 
     private void LoadFont(List<string> fonts)
     {
-        OnReqObjectCallback loadedback = null;
+        OnReqObjectCallback onFontLoaded = null;
         JallaTor.Common.Logger.LogMsg("start load font!");
         // With an empty list this is zero and no callback ever fires, so initCallback is never
         // invoked.
@@ -89,8 +89,8 @@ public class FontMgr
             var resName = ResPathManager.GetResPath("font/", font);
             // One delegate is created on the first pass and shared by every request; it takes the
             // name from the loaded object, not from the loop variable.
-            if (loadedback == null)
-                loadedback = delegate(Object obj)
+            if (onFontLoaded == null)
+                onFontLoaded = delegate(Object obj)
                 {
                     UFResource.AddResourceObjRef(obj);
                     var name = obj.name;
@@ -112,7 +112,7 @@ public class FontMgr
                         m_callback();
                     }
                 };
-            UFResource.ReqObject(resName, loadedback);
+            UFResource.ReqObject(resName, onFontLoaded);
         }
     }
 
