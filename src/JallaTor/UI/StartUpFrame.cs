@@ -23,10 +23,10 @@ namespace JallaTor.UI
         private GameObject RootObj;
         public GameObject DevFrame;
 
-        private float m_CSConfLoadingPerSceond = 0.2f;
-        private float m_UIFrameLoadingPerSceond = 0.4f;
-        private float m_LuaScriptLoadingPerSceond = 0.4f;
-        private float m_DemoBattleLoadingPerSceond = 1.0f;
+        private float m_CSConfLoadingWeight = 0.2f;
+        private float m_UIFrameLoadingWeight = 0.4f;
+        private float m_LuaScriptLoadingWeight = 0.4f;
+        private float m_DemoBattleLoadingWeight = 1.0f;
 
         private int m_devClickCnt = 0;
 
@@ -116,22 +116,22 @@ namespace JallaTor.UI
         {
             // Each stage adds its share weighted by its factor, so calls should pass the increment
             // since the last call, not the cumulative value.
-            LoadingBar.value += percent * m_CSConfLoadingPerSceond;
+            LoadingBar.value += percent * m_CSConfLoadingWeight;
         }
 
         public void SetUIFrameLoadingPercent(float percent)
         {
-            LoadingBar.value += percent * m_UIFrameLoadingPerSceond;
+            LoadingBar.value += percent * m_UIFrameLoadingWeight;
         }
 
         public void SetLuaScriptLoadingPercent(float percent)
         {
-            LoadingBar.value += percent * m_LuaScriptLoadingPerSceond;
+            LoadingBar.value += percent * m_LuaScriptLoadingWeight;
         }
 
         public void SetDemoBattleLoadingPercent(float percent)
         {
-            LoadingBar.value += percent * m_DemoBattleLoadingPerSceond;
+            LoadingBar.value += percent * m_DemoBattleLoadingWeight;
         }
 
         public void Show()
