@@ -6,7 +6,7 @@ using UnityFramework.Resource;
 using System;
 
 /// <summary>
-/// NGUIatlaz和texture管理类
+/// NGUI atlas和texture管理类
 /// </summary>
 public class AtlasMgr
 {
