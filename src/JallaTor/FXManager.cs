@@ -113,8 +113,8 @@ namespace JallaTor {
 				{
 					if (parent || JallaTor.Application.App.Instance.UIMgr.RootObj)
 					{
-                        if (JallaTor.Application.App.Instance.OnLoadUIEffectObject != null) JallaTor.Application.App.Instance.OnLoadUIEffectObject((GameObject)Res);
-                        GameObject go = UFRuntime.Instantiate((GameObject)Res, true);
+                        if (JallaTor.Application.App.Instance.OnLoadUIEffectObject != null) JallaTor.Application.App.Instance.OnLoadUIEffectObject(Res);
+                        GameObject go = UFRuntime.Instantiate(Res, true);
 						node.Go = go;
 
                         // Applies a layer that SetLayer stored while the asset was still loading.
@@ -125,7 +125,7 @@ namespace JallaTor {
 
                         // The callback sees the object before PlayNode parents, positions and
                         // activates it.
-                        if (callback != null) callback((GameObject)go);
+                        if (callback != null) callback(go);
 						PlayNode(node, parent);
 					}
 				}
