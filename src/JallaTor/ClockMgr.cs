@@ -69,7 +69,7 @@ namespace JallaTor
         /// <summary>
         /// Returns from last frame to this frame cost of ticks ( 1 ticks = 0.1 microseconds)
         /// </summary>
-        public long DeltaTick { get { return (long)(UnityEngine.Time.unscaledDeltaTime * 10000000); } }
+        public long DeltaTick { get { return (long)(UnityEngine.Time.unscaledDeltaTime * TimeSpan.TicksPerSecond); } }
 
         /// <summary>
         /// Returns system need sync
@@ -84,7 +84,7 @@ namespace JallaTor
         /// <summary>
         /// Returns local timezone offset tick
         /// </summary>
-        private long ZoneOffset { get { return _timeZone * 60L * 60L * 10000000L; } }
+        private long ZoneOffset { get { return _timeZone * 60L * 60L * TimeSpan.TicksPerSecond; } }
         
         /// <summary>
         /// Update Clock Mgr
