@@ -342,10 +342,7 @@ namespace JallaTor
         public static string GetPackageResPath(string resName)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            string path = string.Empty;
-            path = sb.Append(ResPackageBasePathWithFileProtocol).Append(PlatformFolder).Append(resName).ToString();
-        
-            return path;
+            return sb.Append(ResPackageBasePathWithFileProtocol).Append(PlatformFolder).Append(resName).ToString();
         }
 
         /// <summary>
