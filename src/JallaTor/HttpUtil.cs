@@ -26,7 +26,7 @@ namespace JallaTor {
 
 		public static void HttpPost(string url, string postData, Action<string> callback, Action errorCallback)
 		{
-			WorkingItem wi = new WorkingItem ();
+			WorkingItem workingItem = new WorkingItem ();
 			Thread t = null;
 	        // Callbacks are never invoked on this thread. Results are queued for Update, because
 	        // Unity APIs need the main thread.
@@ -39,25 +39,25 @@ namespace JallaTor {
 	                req.Method = "POST";
 	                req.ContentType = "application/x-www-form-urlencoded";
 	                
-	                byte[] temp = Encoding.UTF8.GetBytes(postData);
-	                req.ContentLength = temp.Length;
+	                byte[] postBytes = Encoding.UTF8.GetBytes(postData);
+	                req.ContentLength = postBytes.Length;
 	                System.IO.Stream writer = req.GetRequestStream();
-	                writer.Write(temp, 0, temp.Length);
+	                writer.Write(postBytes, 0, postBytes.Length);
 	                writer.Close();
 
-	                HttpWebResponse hrsp = (HttpWebResponse)req.GetResponse();
-	                StreamReader sr = new StreamReader(hrsp.GetResponseStream(), Encoding.UTF8);
+	                HttpWebResponse response = (HttpWebResponse)req.GetResponse();
+	                StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
 					responseText = sr.ReadToEnd();
 					Debug.LogError("responseText : " + responseText);
 	                sr.Close();
 
-					WorkItem wit = new WorkItem ();
-					wit.callback = callback;
-					wit.para = responseText;
-					s_works.Enqueue(wit);
+					WorkItem workItem = new WorkItem ();
+					workItem.callback = callback;
+					workItem.para = responseText;
+					s_works.Enqueue(workItem);
 					// isFinish is set only on success. An exception leaves it false, so the
 					// request is reported as failed only once Timeout expires.
-					wi.isFinish = true;
+					workingItem.isFinish = true;
 	            }
 	            catch (Exception ex)
 	            { 
@@ -67,11 +67,11 @@ namespace JallaTor {
 	        });
 			// These fields are set after the lambda is built but before Start, so the thread never
 			// sees them unset.
-			wi.error = errorCallback;
-			wi.t = t;
-			wi.startTick = Time.unscaledTime;
-			wi.isFinish = false;
-			s_workings.Enqueue(wi);
+			workingItem.error = errorCallback;
+			workingItem.t = t;
+			workingItem.startTick = Time.unscaledTime;
+			workingItem.isFinish = false;
+			s_workings.Enqueue(workingItem);
 			t.Start();
 		}
 
