@@ -420,20 +420,20 @@ namespace JallaTor
             {
                 return null;
             }
-            System.IO.FileInfo[] fis = new System.IO.DirectoryInfo(path).GetFiles();
-            if (fis.Length == 0)
+            System.IO.FileInfo[] fileInfos = new System.IO.DirectoryInfo(path).GetFiles();
+            if (fileInfos.Length == 0)
             {
                 return null;
             }
             List<System.IO.FileInfo> files = new List<System.IO.FileInfo>();
             try
             {
-                for (int j = 0; j < fis.Length; j++)
+                for (int j = 0; j < fileInfos.Length; j++)
                 {
-                    string parted = fis[j].Name;
-                    if (parted.IndexOf(".part") < 0)
+                    string name = fileInfos[j].Name;
+                    if (name.IndexOf(".part") < 0)
                     {
-                        files.Add(fis[j]);
+                        files.Add(fileInfos[j]);
                     }
                 }
                 for (int j = 0; j < files.Count; j++)
@@ -445,8 +445,8 @@ namespace JallaTor
             {
                 UnityEngine.Debug.LogError(ex.ToString());
             }
-            fis = new System.IO.DirectoryInfo(path).GetFiles();
-            string fileName = fis[0].Name;
+            fileInfos = new System.IO.DirectoryInfo(path).GetFiles();
+            string fileName = fileInfos[0].Name;
             int index = fileName.IndexOf(".part");
             fileName = fileName.Substring(0, index);
             byte[] buffer = new byte[1048576];
