@@ -180,8 +180,8 @@ namespace JallaTor.Command
                         subdir.Delete(true);
                     }
 
-                    FileInfo[] firs = dir.GetFiles();
-                    foreach (var file in firs)
+                    FileInfo[] files = dir.GetFiles();
+                    foreach (var file in files)
                     {
                         file.Delete();
                     }
