@@ -22,11 +22,11 @@ namespace JallaTor.Command
         {
             if (App.ProfileLoadTime) Debug.Log("LuaScriptStartUpCmd:Execute  time:" + Time.time);
 
-            var asResList = App.Instance.SharedShaders;
-            m_sharedShaderCount = asResList.Count;
+            var sharedShaderResList = App.Instance.SharedShaders;
+            m_sharedShaderCount = sharedShaderResList.Count;
             for (int i = 0; i < m_sharedShaderCount; i++)
             {
-                string path = ResPathManager.GetResPath(ResPathManager.ShaderPath, asResList[i]);
+                string path = ResPathManager.GetResPath(ResPathManager.ShaderPath, sharedShaderResList[i]);
                 UFResource.ReqAssetBundle(path, () =>
                 {
                     OnShaderLoaded();
