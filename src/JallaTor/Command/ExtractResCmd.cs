@@ -83,10 +83,10 @@ namespace JallaTor.Command
 					if(App.ProfileLoadTime)Debug.Log("Start unpack!" + DateTime.Now);
 					string strError = string.Empty;
 
-					if(ZipUtil.Unpack(stream, persistentDataPath, string.Empty, (filename, progess) =>
+					if(ZipUtil.Unpack(stream, persistentDataPath, string.Empty, (filename, progress) =>
                        	{
 							CurrentExtractFile = filename;
-							CurrentExtractProgress = progess;
+							CurrentExtractProgress = progress;
 						}, out strError))
 					{
 						CurrentExtractFile = string.Empty;
