@@ -22,7 +22,7 @@ namespace JallaTor
 
         // time reset
         float _lastResetTime = 0;
-        long _lastResetUtsMs = 0;
+        long _lastResetUtcMs = 0;
         long _lastResetLocalTick = 0;
 
         /// <summary>
@@ -32,8 +32,8 @@ namespace JallaTor
         {
             _lastResetLocalTick = DateTime.UtcNow.Ticks + ZoneOffset;
             _localSysTick = _lastResetLocalTick;
-            _lastResetUtsMs = GetUtcMsByDateTime(new DateTime(_localSysTick, DateTimeKind.Utc));
-            _localUtcMs = _lastResetUtsMs;
+            _lastResetUtcMs = GetUtcMsByDateTime(new DateTime(_localSysTick, DateTimeKind.Utc));
+            _localUtcMs = _lastResetUtcMs;
             _lastResetTime = UnityEngine.Time.unscaledTime;
         }
 
@@ -97,7 +97,7 @@ namespace JallaTor
             // Float seconds lose precision as the session grows: after about 36 hours the step
             // between floats is about 8 ms.
             _localSysTick = (long)(diffTime * TimeSpan.TicksPerSecond) + _lastResetLocalTick;
-            _localUtcMs = (long)(diffTime * 1000) + _lastResetUtsMs;
+            _localUtcMs = (long)(diffTime * 1000) + _lastResetUtcMs;
             // Keeps falling below zero until the next reset; nothing here resets it.
             _syncMs -= DeltaMillis;
         }
@@ -110,7 +110,7 @@ namespace JallaTor
             // The tick is treated as time already shifted to the zone, and the UTC milliseconds
             // are derived from it.
             _lastResetLocalTick = _localSysTick = tick;
-            _lastResetUtsMs = _localUtcMs = GetUtcMsByDateTime(new DateTime(tick, DateTimeKind.Utc));
+            _lastResetUtcMs = _localUtcMs = GetUtcMsByDateTime(new DateTime(tick, DateTimeKind.Utc));
             JallaTor.Common.Logger.LogMsg("Reset System Time: " + LocalTime.ToLongDateString());
             _syncMs = SYNC_MS;
             _lastResetTime = UnityEngine.Time.unscaledTime;
@@ -125,7 +125,7 @@ namespace JallaTor
             // stored as is.
             DateTime date = GetDateTimeByUTC(utcMillis);
             _lastResetLocalTick = _localSysTick = date.Ticks;
-            _lastResetUtsMs = _localUtcMs = utcMillis;
+            _lastResetUtcMs = _localUtcMs = utcMillis;
             JallaTor.Common.Logger.LogMsg("Reset System Time: " + LocalTime.ToLongDateString());
             _syncMs = SYNC_MS;
             _lastResetTime = UnityEngine.Time.unscaledTime;
