@@ -187,15 +187,15 @@ namespace JallaTor
                         var reader = new StreamReader(file);
                         while (!reader.EndOfStream)
                         {
-                            string str = reader.ReadLine();
+                            string line = reader.ReadLine();
                             // An empty line ends the read, so entries after a blank line are
                             // ignored.
-                            if (string.IsNullOrEmpty(str))
+                            if (string.IsNullOrEmpty(line))
                             {
                                 break;
                             }
                             //split
-                            var infoArr = str.Split(new char[] { ',' });
+                            var infoArr = line.Split(new char[] { ',' });
 
                             //add to resdic
                             if (!s_upgradeResDic.ContainsKey(infoArr[0]))
