@@ -105,7 +105,7 @@ namespace JallaTor {
 			// while its asset is still loading.
 			s_effectNodeList.Add(node);
 
-			UFResource.ReqGameObject(ResPathManager.GetResPath(ResPathManager.UIEffectPath, name + ".bundle"), (Res) =>
+			UFResource.ReqGameObject(ResPathManager.GetResPath(ResPathManager.UIEffectPath, name + ".bundle"), (prefab) =>
 			{
 				// A node stopped or expired during loading is invalid, so the loaded asset is not
 				// instantiated.
@@ -113,8 +113,8 @@ namespace JallaTor {
 				{
 					if (parent || JallaTor.Application.App.Instance.UIMgr.RootObj)
 					{
-                        if (JallaTor.Application.App.Instance.OnLoadUIEffectObject != null) JallaTor.Application.App.Instance.OnLoadUIEffectObject(Res);
-                        GameObject go = UFRuntime.Instantiate(Res, true);
+                        if (JallaTor.Application.App.Instance.OnLoadUIEffectObject != null) JallaTor.Application.App.Instance.OnLoadUIEffectObject(prefab);
+                        GameObject go = UFRuntime.Instantiate(prefab, true);
 						node.Go = go;
 
                         // Applies a layer that SetLayer stored while the asset was still loading.
