@@ -41,8 +41,8 @@ namespace JallaTor.Command
 				try {
 					File.Delete(ResPathManager.PERSISTENT_RES_PLATFORM_URL + "/version.txt");
 				}
-				catch(System.Exception sr) {
-					UnityEngine.Debug.LogError(sr.ToString());
+				catch(System.Exception ex) {
+					UnityEngine.Debug.LogError(ex.ToString());
 					
 				}
 				if(App.Instance.OnIOException != null) {
