@@ -23,12 +23,12 @@ namespace JallaTor.Command
                 UnityEngine.Debug.Log("FetchServerURLInfoCmd:Execute" + "  time:" + Time.time);
             // The notification body is the base URL, which is expected to already hold a query
             // string since the parameters start with &.
-            string serverURLInfos = notification.Body as string;
+            string baseURL = notification.Body as string;
 			AppVersionInfo version = (AppVersionInfo)AppFacade.Instance.RetrieveProxy(ProxyDef.PROXY_VERSION_INFO).Data;
 			SystemConfigInfo sys   = (SystemConfigInfo)AppFacade.Instance.RetrieveProxy(ProxyDef.PROXY_SYSTEM_CONFIG).Data;
 			AccountInfo account = (AccountInfo)AppFacade.Instance.RetrieveProxy(ProxyDef.PROXY_ACCOUNT_INFO).Data;
 			StringBuilder url   = new StringBuilder();
-			url.Append(serverURLInfos)
+			url.Append(baseURL)
                 .Append("&version=")
 				.Append(version.CurrentVersion)
 				.Append("&platform=")
